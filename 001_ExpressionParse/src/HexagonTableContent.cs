@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HexagonTableContent : MonoBehaviour
+{
+    [Header ("TableContent")]
+    public TableContentType contentType;
+}

@@ -1,0 +1,4 @@
+public class MovimentInfo
+{
+    public float localization;
+}
