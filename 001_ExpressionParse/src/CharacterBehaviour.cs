@@ -557,7 +557,7 @@ public class CharacterBehaviour : HexagonTableContent
                 {
                     if (CheckTarget(caster, effect.target, part))
                     {
-                        SneakTarget(caster, partsEffect[0].content, effect, true, action.config.effectType);
+                        SneakTarget(caster, part.content, effect, true, action.config.effectType);
                     }
                 }
                 break;
@@ -1314,7 +1314,7 @@ public class CharacterBehaviour : HexagonTableContent
         int fixedInstance = int.Parse(effect.indexs[0]);
         if (fixedInstance >= 0 && fixedInstance < caster.fixedEffects.Count)
         {
-            caster.fixedEffects[0].SetState(true);
+            caster.fixedEffects[fixedInstance].SetState(true);
         }
         yield break;
     }
@@ -2349,6 +2349,10 @@ public class CharacterBehaviour : HexagonTableContent
                         {
                             return 1;
                         }
+                    }
+                    if (type == 4)
+                    {
+                        return diffB.CompareTo(diffA);
                     }
                     return 0;
                 });

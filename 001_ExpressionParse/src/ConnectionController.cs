@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using PlayFab;
 using PlayFab.ClientModels;
-using SimpleJSON;
 
 [Serializable]
 public struct UnregisterMatch

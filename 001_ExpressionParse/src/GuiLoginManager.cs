@@ -106,6 +106,7 @@ public class GuiLoginManager : MonoBehaviour {
 			string name = ConnectionController.ValidateUserLogin (result)? result.InfoResultPayload.PlayerProfile.DisplayName : loginUsername.text; 
 
 			GameManager.user = Player.GetLocalPlayer(result.PlayFabId, name);
+			GameManager.LoadingScene (2);
 
 		}, error =>{
 

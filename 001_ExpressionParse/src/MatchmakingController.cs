@@ -5,7 +5,6 @@ using UnityEngine.Networking;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.Networking.Types;
-using IWMini;
 using System;
 using ExitGames.Client.Photon.LoadBalancing;
 using ExitGames.Client.Photon;
@@ -247,7 +246,7 @@ public class MatchmakingController : MonoBehaviour
             {
                 clientDisconnectEvent();
             }
-            if (photonMatchmaker.client.DisconnectedCause == DisconnectCause.ServerTimeout)
+            if (photonMatchmaker.client.DisconnectedCause == DisconnectCause.DisconnectByServer)
             {
                 if (matchmakerTimeOutEvent != null)
                 {
@@ -324,11 +323,11 @@ public class MatchmakingController : MonoBehaviour
         }
         manager.StopHost();
 
-        _thunderConfig.connectionType = PhotonThunderConnectionType.Relay;
+        _thunderConfig.connectionType = PhotonThunderConnectionType.RELAY;
         if (!isClient)
         {
             LogManager.PrintLog("Changing connection type to RELAY");
-            _thunderConfig.connectionType = PhotonThunderConnectionType.Relay;
+            _thunderConfig.connectionType = PhotonThunderConnectionType.RELAY;
             CancelInvoke("LookForMatches");
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Thunder.Api.Tables;
 using UnityEngine;
 
 public class PlayerController : MonoBehaviour

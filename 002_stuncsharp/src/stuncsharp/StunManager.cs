@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace stuncsharp
 {
@@ -14,12 +15,13 @@ namespace stuncsharp
         private IPEndPoint stunServer;
         private stunHandler callback;
 
-        /// <summary> Send a BINDING REQUEST message to the predefined Google server and call the handler at the end.</summary>
+        /// <summary> Send a BINDING REQUEST message to the configured STUN server (the predefined Google server by default) and call the handler at the end.</summary>
         public void getStunInfo(stunHandler callback)
         {
             StunMsgHeader hdr = this.buildRequest();
             this.callback = callback;
-            stunServer = StunServers.GOOGLE_1;
+            PhotonThunderConfig config = PhotonUtils.getThunderConfig();
+            stunServer = (config != null ? StunUtils.buildEndPoint(config.stunServer) : null) ?? StunServers.GOOGLE_1;
             this.send(hdr.encode(), stunServer);
         }
 

@@ -20,6 +20,8 @@ namespace UnityEngine.Networking
         public string localServerPort = "";
         public ConnectionProtocol localServerProtocol = ConnectionProtocol.Udp;
         public PhotonThunderConnectionType connectionType;
+        /// <summary>STUN server "ip:port" for StunManager; empty means StunServers.GOOGLE_1.</summary>
+        public string stunServer = "";
 
         public PhotonThunderConfig()
         {

@@ -1,0 +1,6 @@
+public enum BattleState
+{
+    WaitingStart,
+    OnBattle,
+    GameOver
+}

@@ -1,0 +1,7 @@
+/*
+ * Rarity of a chest card. Saved as its number.
+ */
+public enum CardRarity
+{
+    Random = 0,
+}

@@ -1,0 +1,7 @@
+using System.Collections;
+
+public class EffectCorotine
+{
+    public IEnumerator corotine;
+    public bool isAsync;
+}

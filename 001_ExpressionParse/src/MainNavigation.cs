@@ -1,0 +1,6 @@
+public enum MainNavigation
+{
+    HOME,
+    WAITING_FOR_MATCH,
+    IN_GAME
+}

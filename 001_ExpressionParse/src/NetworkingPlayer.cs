@@ -1,0 +1,7 @@
+// One side of an online match: its controller id (1 host, 10 client) and user.
+public class NetworkingPlayer
+{
+    public int id;
+    public string userId = string.Empty;
+    public bool ready;
+}

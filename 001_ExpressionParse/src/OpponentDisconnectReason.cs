@@ -1,0 +1,7 @@
+public enum OpponentDisconnectReason
+{
+    Disconnected,
+    Timedout,
+    UnknownError,
+    Desync
+}

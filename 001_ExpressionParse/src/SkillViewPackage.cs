@@ -1,0 +1,12 @@
+/*
+ * How one skill looks on its button.
+ */
+using System;
+using UnityEngine;
+
+[Serializable]
+public class SkillViewPackage
+{
+    public int id;
+    public Sprite icon;
+}

@@ -1,0 +1,6 @@
+public enum TableContentType
+{
+    Character,
+    Sneak,
+    Obstacle
+}

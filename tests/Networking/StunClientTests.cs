@@ -1,0 +1,159 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using ExitGames.Client.Photon.LoadBalancing;
+using stuncsharp;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Networking.Match;
+using Xunit;
+
+namespace Tests
+{
+    // J16: punch negotiation between two StunClients on two Photon clients in one room of the loopback Photon server.
+    public class StunClientTests : IDisposable
+    {
+        private class Outcome
+        {
+            public bool done;
+            public UdpClient socket;
+            public IPEndPoint remote;
+            public int remoteId;
+        }
+
+        private readonly StubServer.PhotonServer photonServer = new StubServer.PhotonServer();
+        private readonly StubServer.StunServer stunServer = new StubServer.StunServer();
+        private readonly string stunBefore;
+
+        public StunClientTests()
+        {
+            Environment.SetEnvironmentVariable("UNITY_NETWORK_IP", "127.0.0.1");
+            EngineHost.Reset();
+            photonServer.Start(0);
+            stunServer.Start(0);
+            PhotonThunderConfig config = PhotonUtils.getThunderConfig();
+            Assert.NotNull(config); // without it StunManager would ask the public default server
+            stunBefore = config.stunServer;
+            config.stunServer = "127.0.0.1:" + stunServer.Port;
+        }
+
+        public void Dispose()
+        {
+            PhotonUtils.getThunderConfig().stunServer = stunBefore;
+            EngineHost.Reset();
+            photonServer.Stop();
+            stunServer.Stop();
+        }
+
+        private static bool Run(Func<bool> done, float seconds, params object[] serviced)
+        {
+            return EngineHost.RunRealtime(() =>
+            {
+                foreach (object o in serviced)
+                {
+                    if (o is PhotonClient)
+                        ((PhotonClient)o).Update();
+                    else
+                        ((StunClient)o).Update();
+                }
+                return done();
+            }, seconds);
+        }
+
+        // The host creates the room, then the other client joins it; each has its StunClient from the start.
+        private void Negotiate(bool relay, out PhotonClient host, out PhotonClient joiner, out Outcome atHost, out Outcome atJoiner, out object[] serviced)
+        {
+            host = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
+            joiner = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
+            Outcome h = new Outcome(), j = new Outcome();
+            StunClient hostStun = new StunClient(host, (s, r, id) => { h.done = true; h.socket = s; h.remote = r; h.remoteId = id; });
+            StunClient joinerStun = new StunClient(joiner, (s, r, id) => { j.done = true; j.socket = s; j.remote = r; j.remoteId = id; });
+            hostStun.setRelay(relay);
+            joinerStun.setRelay(relay);
+            serviced = new object[] { host, joiner, hostStun, joinerStun };
+            PhotonClient hc = host, jc = joiner;
+            Assert.True(Run(() => hc.ready && jc.ready, 10, serviced));
+
+            host.OpCreateRoom("stun", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
+            Assert.True(Run(() => hc.CurrentRoom != null, 10, serviced));
+            joiner.OpJoinRoom("stun");
+            Assert.True(Run(() => jc.CurrentRoom != null, 10, serviced));
+            atHost = h;
+            atJoiner = j;
+        }
+
+        [Fact]
+        public void BothSidesEndWithTheOthersEndpoint()
+        {
+            PhotonClient host, joiner;
+            Outcome atHost, atJoiner;
+            object[] serviced;
+            Negotiate(false, out host, out joiner, out atHost, out atJoiner, out serviced);
+
+            Assert.True(Run(() => atHost.done && atJoiner.done, 15, serviced));
+            Assert.Equal(joiner.LocalPlayer.ID, atHost.remoteId);
+            Assert.Equal(host.LocalPlayer.ID, atJoiner.remoteId);
+            Assert.Equal(atJoiner.socket.Client.LocalEndPoint, atHost.remote);
+            Assert.Equal(atHost.socket.Client.LocalEndPoint, atJoiner.remote);
+            atHost.socket.Close();
+            atJoiner.socket.Close();
+        }
+
+        [Fact]
+        public void WithRelayTheJoiningClientEndsWithNulls()
+        {
+            PhotonClient host, joiner;
+            Outcome atHost, atJoiner;
+            object[] serviced;
+            Negotiate(true, out host, out joiner, out atHost, out atJoiner, out serviced);
+
+            Assert.True(Run(() => atJoiner.done, 10, serviced));
+            Assert.Null(atJoiner.socket);
+            Assert.Null(atJoiner.remote);
+            Assert.Equal(host.LocalPlayer.ID, atJoiner.remoteId);
+            Assert.False(atHost.done);
+        }
+    }
+
+    // J16 end to end: a host PhotonMatchmaker (StunAPI in punch mode) negotiates with a joining client's StunClient,
+    // ends in its receiveChannel and offers the punched port (CONN_PUNCH) from the NATServer it starts there.
+    public class PunchNegotiationTests : UnetTestBase
+    {
+        [Fact]
+        public void HostMatchmakerEndsInReceiveChannelAndOffersThePunchedPort()
+        {
+            Environment.SetEnvironmentVariable("UNITY_NETWORK_IP", "127.0.0.1");
+            StubServer.StunServer stunServer = new StubServer.StunServer();
+            stunServer.Start(0);
+            PhotonThunderConfig config = PhotonUtils.getThunderConfig();
+            string stunBefore = config.stunServer;
+            config.stunServer = "127.0.0.1:" + stunServer.Port;
+            config.connectionType = PhotonThunderConnectionType.PUNCH;
+            try
+            {
+                PhotonNetworkManager manager;
+                PhotonMatchmaker host = StartMatchmaker(out manager);
+                MatchInfo created = null;
+                host.CreateMatch("punch", 2, true, "", "", "", 0, 0, (ok, info, match) => created = match);
+                Assert.True(Run(() => created != null, 10));
+
+                PhotonClient joiner = BareClient();
+                UdpClient joinerSocket = null;
+                IPEndPoint joinerSaw = null;
+                StunClient joinerStun = new StunClient(joiner, (s, r, id) => { joinerSocket = s; joinerSaw = r; });
+                int offeredPort = 0;
+                joiner.OnEventAction += e => { if (e.Code == MessageCode.CONN_PUNCH) offeredPort = (int)e.Parameters[ParameterCode.CustomEventContent]; };
+                joiner.OpJoinRoom("punch");
+
+                Assert.True(Run(() => { joinerStun.Update(); return offeredPort != 0 && joinerSaw != null; }, 15, joiner));
+                Assert.Equal(offeredPort, joinerSaw.Port);
+                joinerSocket.Close();
+            }
+            finally
+            {
+                config.stunServer = stunBefore;
+                stunServer.Stop();
+            }
+        }
+    }
+}
