@@ -102,6 +102,7 @@ namespace Tests
         [Fact]
         public void AMatchmakerNotYetConnectedRefuses()
         {
+            photonServer.Stop(); // no server: the client cannot become ready, however fast the frames
             GameObject go = new GameObject("network");
             PhotonNetworkManager manager = go.AddComponent<PhotonNetworkManager>();
             EngineHost.Step(0.01f);
