@@ -5,51 +5,71 @@ using UnityEngine;
 // Plays a unit's turn for the AI opponent and for auto battle. The choice is sent as a board click would send it.
 public static class AiBehaviour
 {
-    public static bool lastAIBehaviour = false; //An AI turn is being decided
+    private static BattleManager deciding; //The battle in which an AI turn is being decided
+
+    //An AI turn is being decided; a battle left while deciding leaves no stale flag
+    public static bool lastAIBehaviour
+    {
+        get { return deciding != null && deciding == BattleManager.Instance; }
+        set { deciding = value ? BattleManager.Instance : null; }
+    }
+
     public static float aiSimulateTime = 1f; //Thinking time of the AI opponent
     public static float aiAutoBattleTime = 0.5f; //Thinking time for the local player's units in auto battle
 
+    private static CharacterBehaviour unit; //The unit the AI plays
+
     public static void SetBehaviour(CharacterBehaviour character)
     {
-        if (lastAIBehaviour || BattleManager.Instance == null)
+        if (BattleManager.Instance == null)
         {
             return;
         }
+        unit = character;
+        if (lastAIBehaviour)
+        {
+            return; //The running decision takes the new unit
+        }
         lastAIBehaviour = true;
-        BattleManager.Instance.StartCoroutine(Behaviour(character));
+        BattleManager.Instance.StartCoroutine(Behaviour());
     }
 
-    private static IEnumerator Behaviour(CharacterBehaviour character)
+    private static IEnumerator Behaviour()
     {
-        bool acted = false;
-        while (!acted)
+        while (true)
         {
+            CharacterBehaviour character = unit;
             yield return new WaitForSeconds(character.userId == GameManager.user.id ? aiAutoBattleTime : aiSimulateTime);
 
+            if (character != unit)
+            {
+                continue;
+            }
             if (!IsPlaying(character))
             {
                 break;
             }
 
             HexagonTablePart start = character.tablePart;
-            acted = SendSkill(character) || SendAttack(character);
-            if (!acted)
+            if (SendSkill(character) || SendAttack(character))
             {
-                HexagonTablePart walkTo = GetWalkPart(character);
-                if (walkTo != null)
-                {
-                    SendWalk(character, walkTo);
-                    acted = !CharacterBehaviour.canWalkAndSkill;
-                }
-                else
-                {
-                    acted = SendPassTurn(character);
-                }
+                break;
+            }
+            HexagonTablePart walkTo = GetWalkPart(character);
+            if (walkTo == null)
+            {
+                SendPassTurn(character);
+                break;
+            }
+            SendWalk(character, walkTo);
+            if (!CharacterBehaviour.canWalkAndSkill)
+            {
+                break;
             }
 
-            //After a walk that keeps the turn, wait for the unit to end its walk and choose again
+            //The walk keeps the turn: wait for the unit to end its walk and choose again
             float timeOut = Time.time + 10f;
-            while (!acted && (character.tablePart == start || character.tablePart == null || character.asyncBehaviour > 0) && IsPlaying(character) && Time.time < timeOut)
+            while ((character.tablePart == start || character.tablePart == null || character.asyncBehaviour > 0) && IsPlaying(character) && Time.time < timeOut)
             {
                 yield return null;
             }
@@ -210,12 +230,12 @@ public static class AiBehaviour
     }
 
     //The pass-turn skill (basicActions[3]) on the unit's own cell
-    private static bool SendPassTurn(CharacterBehaviour character)
+    private static void SendPassTurn(CharacterBehaviour character)
     {
         if (character.basicActions.Count < 4)
         {
             LogManager.PrintLog("AI: NO PASS TURN ACTION", false);
-            return true;
+            return;
         }
         CharacterActions pass = character.basicActions[3];
         List<HexagonTablePart> parts = HexagonTableManager.Instance.GetLenghtSkill(character, pass, character.tablePart);
@@ -226,7 +246,6 @@ public static class AiBehaviour
         pass.config.turnCount = 0;
         pass.config.usedCount++;
         Send(new CharacterActionMessage(character, parts, pass, true, false, 2));
-        return true;
     }
 
     private static void Send(CharacterActionMessage message)

@@ -100,7 +100,34 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public static void LoadingScene(int index)
     {
+        // A match against the AI or in hot seat gets its opponent here; one the matchmaking made (tempIA) has it.
+        if (index == 3 && !Instance.tempIA && (Instance.IABehaviour || Instance.MonoPlayer))
+        {
+            otherUser = LocalOpponent();
+        }
         SceneManager.LoadScene(index);
+    }
+
+    /// <summary>
+    /// An AI profile against the AI; in hot seat the second seat plays a new profile ranked like the user.
+    /// </summary>
+    static Player LocalOpponent()
+    {
+        Player opponent;
+        if (Instance.MonoPlayer)
+        {
+            opponent = Player.GetDummiePlayer("hotseat", "PLAYER 2");
+            opponent.rankValue = user.rankValue;
+            return opponent;
+        }
+
+        var iaProfile = AiManager.GetIAProfile(true);
+        opponent = new Player();
+        if (iaProfile != null)
+            opponent.SetAIPlayer(iaProfile);
+        else
+            opponent.SetNewPlayer("42", "AI");
+        return opponent;
     }
 
     /// <summary>

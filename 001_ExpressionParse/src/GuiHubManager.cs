@@ -1,7 +1,7 @@
 /*
  * The hub: the local user's name, rank, gold and team cards. A team card opens the team manager,
  * which lists the owned heroes; the chosen one takes that slot and the profile is saved. Play
- * starts a match in the chosen mode through the GuiPersistentManager.
+ * (GuiPersistentManager.ConnectToMatch) starts a match in the mode the GameManager holds.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -136,38 +136,5 @@ public class GuiHubManager : MonoBehaviour
         Player.SaveLocalPlayer(user);
 
         StartCoroutine(SetScreen(0));
-    }
-
-    /// <summary>
-    /// Mode 0 online (an AI opponent after the matchmaking time-out), 1 against the AI, 2 hot seat,
-    /// 3 spectate (AI against AI). Modes 1 and 2 get their opponent here and go straight to battle.
-    /// </summary>
-    public void ButtonPlay(int mode)
-    {
-        GameManager manager = GameManager.Instance;
-        manager.IABehaviour = mode == 1;
-        manager.MonoPlayer = mode == 2;
-        manager.spectateMode = mode == 3;
-        manager.tempIA = false;
-
-        if (mode == 1)
-        {
-            var iaProfile = AiManager.GetIAProfile(true);
-            Player ai = new Player();
-            if (iaProfile != null)
-                ai.SetAIPlayer(iaProfile);
-            else
-                ai.SetNewPlayer("42", "AI");
-            GameManager.otherUser = ai;
-        }
-        else if (mode == 2)
-        {
-            // The second seat plays a new profile ranked like the user.
-            Player second = Player.GetDummiePlayer("hotseat", "PLAYER 2");
-            second.rankValue = GameManager.user.rankValue;
-            GameManager.otherUser = second;
-        }
-
-        GuiPersistentManager.Instance.ConnectToMatch();
     }
 }
