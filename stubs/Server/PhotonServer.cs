@@ -263,7 +263,9 @@ namespace StubServer
         {
             object nameObj;
             p.TryGetValue(WireMessage.PRoomName, out nameObj);
-            string name = nameObj as string ?? Guid.NewGuid().ToString();
+            string name = nameObj as string;
+            if (string.IsNullOrEmpty(name))
+                name = Guid.NewGuid().ToString(); // an unnamed room gets a unique name from the server
             if (peer.room != null)
                 Fail(r, WireMessage.ErrInvalidOperation, "Already in a room.");
             else if (rooms.ContainsKey(name))
