@@ -300,13 +300,14 @@ public class NetworkingClientMessageController : MonoBehaviour
     private void OnOpponentDisconnected(OpponentDisconnectReason reason, System.Action confirm)
     {
         BattleManager battle = BattleManager.Instance;
-        if (battle == null)
+        if (battle == null || battle.battleState == BattleState.WaitingStart)
         {
-            return;
-        }
-        if (battle.battleState == BattleState.WaitingStart)
-        {
-            GameManager.LoadingScene(2);
+            // The match never started: back to the hub, where the matchmaking screen says it timed out.
+            if (battle != null)
+            {
+                GameManager.LoadingScene(2);
+            }
+            GuiPersistentManager.Instance.SetNetworkingStatus(MatchmakerStatus.TimedOut);
         }
         else if (battle.battleState == BattleState.OnBattle && !battle.CheckEndGame())
         {

@@ -118,6 +118,15 @@ namespace Tests
             GuiPersistentManager.matchmakerTimeOut = 3f;
             Assert.True(GameScenes.Press("PlayButton"));
             Assert.True(Shows("CancelButton"));
+            // The opponent lost before any battle: the timed-out popup, whose OK goes back to the hub.
+            NetworkingClientMessageController.Instance.RegisterClientHandlers();
+            MatchmakingController.Instance.NotifyMatchDesync();
+            Assert.True(GameScenes.Press("TimedOutButton"));
+            Assert.True(Shows("PlayButton"));
+            Assert.Null(GameScenes.Find("TimedOutButton"));
+            Run(() => GameObject.Find("PlayButton").GetComponent<Button>().interactable, 2f);
+            Assert.True(GameScenes.Press("PlayButton"));
+            Assert.True(Shows("CancelButton"));
             Assert.True(GameScenes.Press("CancelButton"));
             Assert.True(Shows("PlayButton"));
             Assert.Null(GameScenes.Find("CancelButton"));
