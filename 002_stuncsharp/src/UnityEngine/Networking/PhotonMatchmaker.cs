@@ -46,6 +46,8 @@ namespace UnityEngine.Networking.Match
 
         private PhotonMatchInfo lastMatchInfo;
 
+        private EventData earlyPunchEvent; // the host's CONN_PUNCH that came before this side's own punch ended
+
         private int lanPortBackup;
 
         private static string THUNDER_LOBBY_NAME = "ThunderLobby";
@@ -208,6 +210,10 @@ namespace UnityEngine.Networking.Match
                             onJoinedMatchCallback(true, "", lastMatchInfo);
                             onJoinedMatchCallback = null;
                             lastMatchInfo = null;
+                        }
+                        else if (onJoinedMatchCallback != null)
+                        {
+                            earlyPunchEvent = eventData;
                         }
                         break;
                     }
@@ -629,6 +635,12 @@ namespace UnityEngine.Networking.Match
                 lastMatchInfo.setAddress(remoteEndPoint.Address.ToString() + ":" + remoteEndPoint.Port.ToString());
                 lastMatchInfo.setPort(localPort);
                 PhotonNetworkManager.currentConnectionType = PhotonThunderConnectionType.PUNCH;
+                if (earlyPunchEvent != null)
+                {
+                    EventData punchEvent = earlyPunchEvent;
+                    earlyPunchEvent = null;
+                    handlerEventAction(punchEvent);
+                }
             }
         }
 
