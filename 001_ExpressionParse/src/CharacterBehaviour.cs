@@ -243,6 +243,7 @@ public class CharacterBehaviour : HexagonTableContent
             yield return caster.StartCoroutine(WaitingThisAsyncBehaviour(caster));
             if (!dontClean)
             {
+                BattleManager.Instance.waitingCharacterTurn = false;
                 GuiGameplayManager.Instance.SetActions(caster);
             }
         }

@@ -146,7 +146,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_BattleAgainstTheAiWalksRestsIdlesThenAutoBattlesToGameOverAndHome()
+        public void J9_BattleAgainstTheAiWalksRestsThenWalkedTurnsPassByTimerAndByAutoBattleToGameOverAndHome()
         {
             Login("fighter", new GameScenes.Modes { IABehaviour = true });
             Assert.True(GameScenes.Press("PlayButton"));
@@ -155,25 +155,22 @@ namespace Tests
             Assert.True(SoundManager.Instance.musicsSource.Single(s => s.name == "Battle").isPlaying);
 
             // The local unit's turn: a click on a walkable cell walks, Rest's button shows its area and a click on it casts it.
-            Assert.True(EngineHost.RunUntil(() => GameScenes.Find("PassTurn") != null, 60f));
-            CharacterBehaviour unit = battle.GetCurrentCharacter();
-            HexagonTablePart to = HexagonTableManager.Instance.parts.First(p => p.basicBehaviour == 1);
-            Assert.True(GameScenes.ClickCell(to.id));
-            Assert.True(EngineHost.RunUntil(() => unit.tablePart == to && GameScenes.Find("PassTurn") != null, 10f));
+            CharacterBehaviour unit = Walk(battle);
             Assert.True(GameScenes.Press("PassTurn"));
-            Assert.Equal(2, to.skillBehaviour);
-            Assert.True(GameScenes.ClickCell(to.id));
+            Assert.Equal(2, unit.tablePart.skillBehaviour);
+            Assert.True(GameScenes.ClickCell(unit.tablePart.id));
             Assert.True(EngineHost.RunUntil(() => battle.GetCurrentCharacter() != unit, 10f));
             Assert.True(SoundManager.Instance.buttonsSource[0].playCount > 0);
 
-            // An idle local turn is passed by the turn timer.
-            Assert.True(EngineHost.RunUntil(() => GameScenes.Find("PassTurn") != null, 60f));
-            CharacterBehaviour idle = battle.GetCurrentCharacter();
-            Assert.False(EngineHost.RunUntil(() => battle.GetCurrentCharacter() != idle, BattleManager.maxTimeToPlay - 1f));
-            Assert.True(EngineHost.RunUntil(() => battle.GetCurrentCharacter() != idle, 5f));
+            // A local turn left idle after a walk is passed by the turn timer.
+            CharacterBehaviour idle = Walk(battle);
+            Assert.False(EngineHost.RunUntil(() => battle.GetCurrentCharacter() != idle, BattleManager.maxTimeToPlay - 5f));
+            Assert.True(EngineHost.RunUntil(() => battle.GetCurrentCharacter() != idle, 10f));
 
-            Assert.True(EngineHost.RunUntil(() => GameScenes.Find("AutoBattleToggle") != null, 30f));
+            // Auto battle turned on after a walk: the AI ends that turn, then plays on.
+            CharacterBehaviour walked = Walk(battle);
             Assert.True(GameScenes.Press("AutoBattleToggle"));
+            Assert.True(EngineHost.RunUntil(() => battle.GetCurrentCharacter() != walked, 10f));
             Assert.True(EngineHost.RunUntil(() => GameScenes.Find("HomeButton") != null, 900f));
             bool won = TextOf("Result") == "VICTORY";
             Assert.Contains(TextOf("Result"), new[] { "VICTORY", "DEFEAT" });
@@ -185,6 +182,17 @@ namespace Tests
             Assert.True(saved.gold > 500);
             Assert.Equal(1, won ? saved.winCount : saved.loseCount);
             Assert.Equal(saved.gold.ToString("n0"), TextOf("PlayerGold"));
+        }
+
+        // Waits for a local turn and walks that unit to a cell its walk reaches.
+        static CharacterBehaviour Walk(BattleManager battle)
+        {
+            Assert.True(EngineHost.RunUntil(() => GameScenes.Find("PassTurn") != null, 60f));
+            CharacterBehaviour unit = battle.GetCurrentCharacter();
+            HexagonTablePart to = HexagonTableManager.Instance.parts.First(p => p.basicBehaviour == 1);
+            Assert.True(GameScenes.ClickCell(to.id));
+            Assert.True(EngineHost.RunUntil(() => unit.tablePart == to && GameScenes.Find("PassTurn") != null, 10f));
+            return unit;
         }
 
         [Fact]
