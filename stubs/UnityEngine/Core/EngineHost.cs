@@ -13,7 +13,7 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
-        internal sealed class InvokeTimer { public MonoBehaviour owner; public string method; public double due; public float rate; }
+        internal sealed class InvokeTimer { public MonoBehaviour owner; public string method; public double due; }
 
         internal static readonly List<GameObject> s_Objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
@@ -146,15 +146,15 @@ namespace UnityEngine
         }
 
         // Invoke timers
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate) =>
-            s_Invokes.Add(new InvokeTimer { owner = owner, method = method, due = Time.s_Time + Math.Max(time, 0f), rate = rate });
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time) =>
+            s_Invokes.Add(new InvokeTimer { owner = owner, method = method, due = Time.s_Time + Math.Max(time, 0f) });
 
         static void RunInvokes()
         {
             foreach (InvokeTimer i in s_Invokes.OrderBy(i => i.due).ToArray())
             {
                 if (i.due > Time.s_Time || !s_Invokes.Contains(i)) continue;
-                if (i.rate > 0f) i.due += i.rate; else s_Invokes.Remove(i);
+                s_Invokes.Remove(i);
                 if (i.owner.m_Destroyed) { s_Invokes.Remove(i); continue; }
                 var m = Life.FindMethod(i.owner.GetType(), i.method, 0);
                 if (m == null) LogError(string.Format("Trying to Invoke method: {0}.{1} couldn't be called.", i.owner.GetType().Name, i.method));
@@ -163,7 +163,7 @@ namespace UnityEngine
         }
 
         // Coroutines
-        internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (owner.m_Destroyed || owner.m_GameObject is null || !owner.m_GameObject.activeInHierarchy)
@@ -171,7 +171,7 @@ namespace UnityEngine
                 LogError(string.Format("Coroutine couldn't be started because the the game object '{0}' is inactive!", owner.name));
                 return null;
             }
-            var c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+            var c = new Coroutine { owner = owner, routine = routine };
             s_Routines.Add(c);
             Advance(c);
             return c;
@@ -224,7 +224,7 @@ namespace UnityEngine
                     WaitFor(c, child);
                     break;
                 case IEnumerator nested:
-                    WaitFor(c, StartRoutine(c.owner, nested, null));
+                    WaitFor(c, StartRoutine(c.owner, nested));
                     break;
             }
         }
