@@ -112,7 +112,7 @@ namespace UnityEngine
             }
         }
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
+        internal static Object Instantiate(Object original, Transform parent, bool worldStays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -141,7 +141,6 @@ namespace UnityEngine
                 Transform rt = root.transform;
                 if (parent is null || worldStays) { rt.m_LocalPosition = src.transform.position; rt.m_LocalRotation = src.transform.rotation; }
                 if (parent is not null) rt.SetParent(parent, worldStays);
-                if (position.HasValue) { rt.position = position.Value; rt.rotation = rotation.Value; }
             }
             finally { Life.s_Defer--; }
             Life.RefreshTree(root);
