@@ -21,9 +21,8 @@ namespace UnityEngine
         public bool mute;
         public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
 
-        // Host API: how many times Play or PlayOneShot ran, and the clip each last played.
+        // Host API: how many times Play or PlayOneShot ran.
         public int playCount;
-        public AudioClip lastPlayed;
 
         // Playing from Play until Stop, or until a non-looping clip of known length has run out.
         public bool isPlaying => playing && !paused && (loop || clip == null || clip.length <= 0f || Time.time - startTime < clip.length);
@@ -32,13 +31,13 @@ namespace UnityEngine
         {
             if (clip == null) return;
             playing = true; paused = false; startTime = Time.time;
-            playCount++; lastPlayed = clip;
+            playCount++;
         }
 
         public void PlayOneShot(AudioClip oneShot)
         {
             if (oneShot == null) return;
-            playCount++; lastPlayed = oneShot;
+            playCount++;
         }
 
         public void Stop() { playing = false; paused = false; }

@@ -1,9 +1,7 @@
 // Stand-in for Unity's UnityEngine.Resources, TextAsset and ScriptableObject (headless engine; see README "Stand-ins").
 // Load reads files under <build output>/Resources: a TextAsset from a file of any extension, a ScriptableObject
-// subclass from "<path>.json" through JsonUtility.FromJsonOverwrite. Host API: Register(path, obj) adds an
-// object built in code (a prefab), which Load returns before looking at files.
+// subclass from "<path>.json" through JsonUtility.FromJsonOverwrite.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -11,14 +9,9 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
-
         public static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         static string Key(string path) => path.Replace('\\', '/').Trim('/');
-
-        // Host API.
-        public static void Register(string path, Object obj) { lock (registered) registered[Key(path)] = obj; }
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
@@ -26,13 +19,6 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            Object obj;
-            lock (registered) registered.TryGetValue(Key(path), out obj);
-            if (obj != null)
-            {
-                if (systemTypeInstance.IsInstanceOfType(obj)) return obj;
-                if (obj is GameObject go && typeof(Component).IsAssignableFrom(systemTypeInstance)) return go.GetComponent(systemTypeInstance);
-            }
             if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
             {
                 string file = Find(path, ".json");
