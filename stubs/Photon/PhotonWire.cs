@@ -19,8 +19,8 @@ namespace PhotonStandIn
         public const byte EvJoin = 255, EvLeave = 254, EvPropertiesChanged = 253, EvGameList = 230;
         // Parameter codes.
         public const byte PActorNr = 254, PRoomName = 255, PGameProperties = 248, PPlayerProperties = 249, PMasterClientId = 203,
-            PActorList = 252, PTargetActorNr = 253, PProperties = 251, PCode = 244, PData = 245, PReceiverGroup = 246,
-            PLobbyName = 213, PLobbyType = 212, PGameList = 222, PAddress = 230, PRegion = 210, PAppId = 224, PToken = 221, PUserId = 225;
+            PActorList = 252, PTargetActorNr = 253, PProperties = 251, PCode = 244, PData = 245,
+            PLobbyName = 213, PLobbyType = 212, PGameList = 222, PAddress = 230, PRegion = 210, PAppId = 224, PToken = 221;
         // Byte keys of the built-in room properties.
         public const byte RMaxPlayers = 255, RIsVisible = 254, RIsOpen = 253, RPlayerCount = 252, RLobbyProps = 250;
         // Return codes.

@@ -1,6 +1,6 @@
 // Stand-in for the Photon server (master, game and name server roles) on loopback TCP, speaking the wire format of the
-// Photon client stand-in (stubs/Photon): authentication, lobbies with room lists, rooms with game and actor properties,
-// join/leave events, raised events relayed to target actors or receiver groups, master client; as name server, the regions list.
+// Photon client stand-in (stubs/Photon): authentication, lobbies with room lists, rooms with game properties,
+// join/leave events, raised events relayed to target actors or the other actors, master client; as name server, the regions list.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,7 +23,6 @@ namespace StubServer
             public string lobby;
             public Room room;
             public int actorNr;
-            public Dictionary<object, object> properties = new Dictionary<object, object>();
         }
 
         private class Room
@@ -248,7 +247,6 @@ namespace StubServer
             }
             Guid id = Guid.NewGuid();
             r.Parameters[WireMessage.PToken] = Convert.ToBase64String(id.ToByteArray());
-            r.Parameters[WireMessage.PUserId] = id.ToString();
         }
 
         private static string LobbyKey(Dictionary<byte, object> p)
@@ -313,11 +311,10 @@ namespace StubServer
             peer.room = room;
             peer.actorNr = nr;
             peer.lobby = null;
-            peer.properties.Clear();
 
             Dictionary<object, object> players = new Dictionary<object, object>();
             foreach (KeyValuePair<int, Peer> a in room.actors)
-                players[a.Key] = new Dictionary<object, object>(a.Value.properties);
+                players[a.Key] = new Dictionary<object, object>();
             r.Parameters[WireMessage.PActorNr] = nr;
             r.Parameters[WireMessage.PRoomName] = room.name;
             r.Parameters[WireMessage.PGameProperties] = RoomProperties(room, false);
@@ -330,7 +327,6 @@ namespace StubServer
                 { WireMessage.PActorNr, nr },
                 { WireMessage.PActorList, room.actors.Keys.ToArray() },
                 { WireMessage.PMasterClientId, room.masterClientId },
-                { WireMessage.PPlayerProperties, new Dictionary<object, object>(peer.properties) },
             });
             UpdateLobby(room.lobby);
         }
@@ -366,23 +362,12 @@ namespace StubServer
             Room room = peer.room;
             if (room == null)
                 return;
-            object targets, group;
+            object targets;
             IEnumerable<Peer> to;
             if (p.TryGetValue(WireMessage.PActorList, out targets) && targets is int[])
-            {
                 to = ((int[])targets).Where(room.actors.ContainsKey).Distinct().Select(a => room.actors[a]).ToArray();
-            }
             else
-            {
-                p.TryGetValue(WireMessage.PReceiverGroup, out group);
-                byte g = group is byte ? (byte)group : (byte)0;
-                if (g == 1)
-                    to = room.actors.Values.ToArray();
-                else if (g == 2)
-                    to = new[] { room.actors[room.masterClientId] };
-                else
-                    to = room.actors.Values.Where(a => a != peer).ToArray();
-            }
+                to = room.actors.Values.Where(a => a != peer).ToArray();
             object content;
             p.TryGetValue(WireMessage.PData, out content);
             SendEvent(to, (byte)p[WireMessage.PCode], new Dictionary<byte, object> { { WireMessage.PData, content }, { WireMessage.PActorNr, peer.actorNr } });
@@ -397,26 +382,10 @@ namespace StubServer
                 Fail(r, WireMessage.ErrInvalidOperation, room == null ? "Not in a room." : "No properties.");
                 return;
             }
-            object target;
-            int actorNr = p.TryGetValue(WireMessage.PActorNr, out target) && target is int ? (int)target : 0;
-            if (actorNr != 0)
-            {
-                Peer actor;
-                if (!room.actors.TryGetValue(actorNr, out actor))
-                {
-                    Fail(r, WireMessage.ErrInvalidOperation, "No actor " + actorNr);
-                    return;
-                }
-                foreach (DictionaryEntry e in props)
-                    Merge(actor.properties, e.Key, e.Value);
-            }
-            else
-            {
-                ApplyRoomProperties(room, props);
-            }
+            ApplyRoomProperties(room, props);
             SendEvent(room.actors.Values, WireMessage.EvPropertiesChanged, new Dictionary<byte, object>
             {
-                { WireMessage.PTargetActorNr, actorNr },
+                { WireMessage.PTargetActorNr, 0 },
                 { WireMessage.PProperties, props },
             });
             UpdateLobby(room.lobby);

@@ -1,6 +1,5 @@
 // Stand-in for UNet's message layer: MessageBase (public fields serialized by reflection), NetworkWriter/NetworkReader, NetworkMessage (headless engine; see README "Stand-ins").
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -62,18 +61,9 @@ namespace UnityEngine.Networking
 
         public byte[] ToArray() { writer.Flush(); return stream.ToArray(); }
 
-        public void Write(byte value) { writer.Write(value); }
-        public void Write(sbyte value) { writer.Write(value); }
-        public void Write(short value) { writer.Write(value); }
-        public void Write(ushort value) { writer.Write(value); }
         public void Write(int value) { writer.Write(value); }
-        public void Write(uint value) { writer.Write(value); }
-        public void Write(long value) { writer.Write(value); }
-        public void Write(ulong value) { writer.Write(value); }
         public void Write(float value) { writer.Write(value); }
-        public void Write(double value) { writer.Write(value); }
         public void Write(bool value) { writer.Write(value); }
-        public void Write(char value) { writer.Write(value); }
         public void Write(string value)
         {
             writer.Write(value != null);
@@ -90,22 +80,14 @@ namespace UnityEngine.Networking
         public NetworkReader(byte[] buffer, int offset, int count) { reader = new BinaryReader(new MemoryStream(buffer, offset, count, false), Encoding.UTF8); }
 
 
-        public byte ReadByte() { return reader.ReadByte(); }
-        public sbyte ReadSByte() { return reader.ReadSByte(); }
-        public short ReadInt16() { return reader.ReadInt16(); }
-        public ushort ReadUInt16() { return reader.ReadUInt16(); }
         public int ReadInt32() { return reader.ReadInt32(); }
-        public uint ReadUInt32() { return reader.ReadUInt32(); }
-        public long ReadInt64() { return reader.ReadInt64(); }
-        public ulong ReadUInt64() { return reader.ReadUInt64(); }
         public float ReadSingle() { return reader.ReadSingle(); }
-        public double ReadDouble() { return reader.ReadDouble(); }
         public bool ReadBoolean() { return reader.ReadBoolean(); }
-        public char ReadChar() { return reader.ReadChar(); }
         public string ReadString() { return reader.ReadBoolean() ? reader.ReadString() : null; }
     }
 
-    // Writes the public instance fields of a message (base class first, in declaration order) and what they hold.
+    // Writes the public instance fields of a message (base class first, in declaration order) and what they hold:
+    // the field types the project's messages have (bool, int, float, string, and arrays of them).
     internal static class FieldSerializer
     {
         private static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
@@ -117,7 +99,7 @@ namespace UnityEngine.Networking
             {
                 if (fieldCache.TryGetValue(type, out fields)) return fields;
                 List<Type> chain = new List<Type>();
-                for (Type t = type; t != null && t != typeof(object) && t != typeof(MessageBase) && t != typeof(ValueType); t = t.BaseType) chain.Insert(0, t);
+                for (Type t = type; t != null && t != typeof(object) && t != typeof(MessageBase); t = t.BaseType) chain.Insert(0, t);
                 fields = chain.SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                         .Where(f => !f.IsNotSerialized && !f.IsInitOnly).OrderBy(f => f.MetadataToken)).ToArray();
                 fieldCache[type] = fields;
@@ -135,92 +117,43 @@ namespace UnityEngine.Networking
             foreach (FieldInfo f in Fields(type)) f.SetValue(target, ReadValue(r, f.FieldType));
         }
 
-        private static Type ElementType(Type type)
-        {
-            if (type.IsArray) return type.GetElementType();
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return type.GetGenericArguments()[0];
-            return null;
-        }
-
         private static void WriteValue(NetworkWriter w, Type type, object value)
         {
-            if (type.IsEnum) { w.Write(Convert.ToInt64(value)); return; }
             switch (Type.GetTypeCode(type))
             {
                 case TypeCode.Boolean: w.Write((bool)value); return;
-                case TypeCode.Byte: w.Write((byte)value); return;
-                case TypeCode.SByte: w.Write((sbyte)value); return;
-                case TypeCode.Int16: w.Write((short)value); return;
-                case TypeCode.UInt16: w.Write((ushort)value); return;
                 case TypeCode.Int32: w.Write((int)value); return;
-                case TypeCode.UInt32: w.Write((uint)value); return;
-                case TypeCode.Int64: w.Write((long)value); return;
-                case TypeCode.UInt64: w.Write((ulong)value); return;
                 case TypeCode.Single: w.Write((float)value); return;
-                case TypeCode.Double: w.Write((double)value); return;
-                case TypeCode.Char: w.Write((char)value); return;
                 case TypeCode.String: w.Write((string)value); return;
             }
             CheckSupported(type);
-            if (!type.IsValueType)
-            {
-                w.Write(value != null);
-                if (value == null) return;
-            }
-            Type element = ElementType(type);
-            if (element != null)
-            {
-                IList list = (IList)value;
-                w.Write(list.Count);
-                foreach (object item in list) WriteValue(w, element, item);
-                return;
-            }
-            if (value is MessageBase) { ((MessageBase)value).Serialize(w); return; }
-            WriteFields(w, value, type);
+            w.Write(value != null);
+            if (value == null) return;
+            Array array = (Array)value;
+            w.Write(array.Length);
+            foreach (object item in array) WriteValue(w, type.GetElementType(), item);
         }
 
         private static object ReadValue(NetworkReader r, Type type)
         {
-            if (type.IsEnum) return Enum.ToObject(type, r.ReadInt64());
             switch (Type.GetTypeCode(type))
             {
                 case TypeCode.Boolean: return r.ReadBoolean();
-                case TypeCode.Byte: return r.ReadByte();
-                case TypeCode.SByte: return r.ReadSByte();
-                case TypeCode.Int16: return r.ReadInt16();
-                case TypeCode.UInt16: return r.ReadUInt16();
                 case TypeCode.Int32: return r.ReadInt32();
-                case TypeCode.UInt32: return r.ReadUInt32();
-                case TypeCode.Int64: return r.ReadInt64();
-                case TypeCode.UInt64: return r.ReadUInt64();
                 case TypeCode.Single: return r.ReadSingle();
-                case TypeCode.Double: return r.ReadDouble();
-                case TypeCode.Char: return r.ReadChar();
                 case TypeCode.String: return r.ReadString();
             }
             CheckSupported(type);
-            if (!type.IsValueType && !r.ReadBoolean()) return null;
-            Type element = ElementType(type);
-            if (element != null)
-            {
-                int count = r.ReadInt32();
-                IList list = type.IsArray ? (IList)Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(type);
-                for (int i = 0; i < count; i++)
-                {
-                    object item = ReadValue(r, element);
-                    if (type.IsArray) list[i] = item; else list.Add(item);
-                }
-                return list;
-            }
-            object result = Activator.CreateInstance(type, true);
-            if (result is MessageBase) ((MessageBase)result).Deserialize(r);
-            else ReadFields(r, result, type);
-            return result;
+            if (!r.ReadBoolean()) return null;
+            Type element = type.GetElementType();
+            Array array = Array.CreateInstance(element, r.ReadInt32());
+            for (int i = 0; i < array.Length; i++) array.SetValue(ReadValue(r, element), i);
+            return array;
         }
 
         private static void CheckSupported(Type type)
         {
-            if (typeof(Object).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type) || type.IsInterface || type.IsAbstract)
+            if (!type.IsArray)
                 throw new InvalidOperationException("UNet cannot serialize a field of type " + type.FullName);
         }
     }

@@ -1,5 +1,4 @@
 // Stand-in for the patched UNet's transport hooks: AbstractTransportLayer, TransportAdapter, NetworkTransport (headless engine; see README "Stand-ins").
-using System.Collections.Generic;
 using System.Net;
 using UnityEngine.Networking.Types;
 
@@ -8,8 +7,6 @@ namespace UnityEngine.Networking
     // The NetworkTransport surface that NetworkServer/NetworkClient talk to; TransportAdapter.transportLayer picks the one in use.
     public abstract class AbstractTransportLayer
     {
-        private readonly Dictionary<long, int[]> packetStats = new Dictionary<long, int[]>();
-
         public abstract bool IsStarted { get; }
 
         public virtual void Init() { Init(null); }
@@ -78,22 +75,9 @@ namespace UnityEngine.Networking
 
         public abstract int GetCurrentRtt(int hostId, int connectionId, out byte error);
 
-        // direction 0 = outgoing, 1 = incoming; counts messages and bytes per message type.
+        // direction 0 = outgoing, 1 = incoming; a transport layer may count messages and bytes per message type.
         public virtual void SetPacketStat(int direction, int packetStatId, int numMsgs, int numBytes)
         {
-            long key = ((long)direction << 32) | (uint)packetStatId;
-            int[] stat;
-            if (!packetStats.TryGetValue(key, out stat)) packetStats[key] = stat = new int[2];
-            stat[0] += numMsgs;
-            stat[1] += numBytes;
-        }
-
-        public int GetPacketStat(int direction, int packetStatId, out int numBytes)
-        {
-            int[] stat;
-            packetStats.TryGetValue(((long)direction << 32) | (uint)packetStatId, out stat);
-            numBytes = stat == null ? 0 : stat[1];
-            return stat == null ? 0 : stat[0];
         }
     }
 
