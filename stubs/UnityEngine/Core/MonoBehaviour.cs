@@ -17,7 +17,6 @@ namespace UnityEngine
         // Coroutines
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartRoutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) EngineHost.StopRoutines(c => c == routine); }
-        public void StopCoroutine(IEnumerator routine) { if (routine != null) EngineHost.StopRoutines(c => c.owner == (object)this && c.routine == routine); }
         public void StopAllCoroutines() => EngineHost.StopRoutines(c => c.owner == (object)this);
     }
 }

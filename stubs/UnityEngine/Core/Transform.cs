@@ -39,11 +39,7 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         public Transform root { get { Transform t = this; while (t.m_Parent is not null) t = t.m_Parent; return t; } }
-        public int childCount => m_Children.Count;
-        public Transform GetChild(int index) => m_Children[index];
-        public bool IsChildOf(Transform p) { for (Transform t = this; t is not null; t = t.m_Parent) if (ReferenceEquals(t, p)) return true; return false; }
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
-        public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true); }
 
         public Transform Find(string n)
         {
@@ -92,8 +88,6 @@ namespace UnityEngine
             q = Quaternion.Inverse(m_LocalRotation) * (q - m_LocalPosition);
             return new Vector3(Div(q.x, m_LocalScale.x), Div(q.y, m_LocalScale.y), Div(q.z, m_LocalScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         // Movement
         public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
