@@ -4,5 +4,4 @@ using UnityEngine.Networking;
 public class InGameMessage : MessageBase
 {
     public int senderId;
-    public float time;
 }

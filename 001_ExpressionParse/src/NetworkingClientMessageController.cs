@@ -96,7 +96,7 @@ public class NetworkingClientMessageController : MonoBehaviour
     // Sends this side's profile to the other side.
     public void CreateAndSendNetworkingPlayer()
     {
-        MatchmakingController.Instance.mySelf = new NetworkingPlayer() { id = id, userId = GameManager.user.id };
+        MatchmakingController.Instance.mySelf = new NetworkingPlayer() { id = id };
         Send(NETWORKING_MESSAGES.PLAYER_RECEIVED, new PlayerInfoMessage()
         {
             senderId = id,
@@ -122,7 +122,7 @@ public class NetworkingClientMessageController : MonoBehaviour
         Alive(msg.senderId);
         opponentReceived = true;
         GameManager.otherUser = JsonUtility.FromJson<Player>(msg.player);
-        MatchmakingController.Instance.opponent = new NetworkingPlayer() { id = msg.senderId, userId = msg.userId };
+        MatchmakingController.Instance.opponent = new NetworkingPlayer() { id = msg.senderId };
         MatchmakingController.Instance.Fire_OnReceivedOpponentInfo();
         LogManager.PrintLog(string.Format("Opponent received: {0}", GameManager.otherUser.name));
 
@@ -150,11 +150,6 @@ public class NetworkingClientMessageController : MonoBehaviour
         if (!readyIds.Contains(msg.senderId))
         {
             readyIds.Add(msg.senderId);
-        }
-        NetworkingPlayer player = msg.senderId == id ? MatchmakingController.Instance.mySelf : MatchmakingController.Instance.opponent;
-        if (player != null)
-        {
-            player.ready = true;
         }
 
         if (id == 1 && readyIds.Count >= 2 && !startSent)
@@ -189,7 +184,7 @@ public class NetworkingClientMessageController : MonoBehaviour
             return;
         }
         lastAlive = Time.time;
-        InGameMessage msg = new InGameMessage() { senderId = id, time = Time.time };
+        InGameMessage msg = new InGameMessage() { senderId = id };
         if (id == 1)
         {
             NetworkServer.SendToAll(NETWORKING_MESSAGES.INTHEGAME_NOTIFICATION, msg);
@@ -275,10 +270,10 @@ public class NetworkingClientMessageController : MonoBehaviour
         }
     }
 
-    // The game is over for userId (who lost or left); state is the sender's result (BattleManager.BattleEnd).
+    // The game is over for userId (who lost or left).
     public void SendGameOver(string userId, int state)
     {
-        PlayerReadyMessage msg = new PlayerReadyMessage() { senderId = id, userId = userId, state = state };
+        PlayerReadyMessage msg = new PlayerReadyMessage() { senderId = id, userId = userId };
         if (!IsLocal)
         {
             Send(NETWORKING_MESSAGES.GAME_OVER, msg);

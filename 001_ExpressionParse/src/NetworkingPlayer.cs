@@ -2,6 +2,4 @@
 public class NetworkingPlayer
 {
     public int id;
-    public string userId = string.Empty;
-    public bool ready;
 }

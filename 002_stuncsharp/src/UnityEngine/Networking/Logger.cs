@@ -6,13 +6,9 @@ namespace UnityEngine.Networking
     {
         private const string PREFIX = "[PhotonThunder] ";
 
-        /// <summary>Set to false to drop the debug lines.</summary>
-        public static bool debugEnabled = true;
-
         public static void logDebug(string format, params object[] args)
         {
-            if (debugEnabled)
-                Debug.Log(PREFIX + compose(format, args));
+            Debug.Log(PREFIX + compose(format, args));
         }
 
         public static void logInfo(string format, params object[] args)

@@ -345,6 +345,7 @@ namespace UnityEngine.Networking.Match
 
             client.OpJoinRoom(room.Name, null);
             onJoinedMatchCallback = callback;
+            earlyPunchEvent = null;
             return null;
         }
 

@@ -57,10 +57,5 @@ namespace UnityEngine.Networking
         {
             return region.region + " (" + region.code + ")";
         }
-
-        public override string ToString()
-        {
-            return (string)this;
-        }
     }
 }
