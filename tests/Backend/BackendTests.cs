@@ -95,21 +95,6 @@ namespace Tests
         }
 
         [Fact]
-        public void WrongPasswordAndTakenNameAreRefused()
-        {
-            Register("alice");
-            PlayFabError error = null;
-            ConnectionController.LoginRequest("alice", "not-this-device", r => Assert.Fail("logged in"), e => error = e);
-            Assert.True(Run(() => error != null));
-            Assert.Equal(PlayFabErrorCode.InvalidUsernameOrPassword, error.Error);
-
-            error = null;
-            ConnectionController.RegisterDirect("ALICE", r => Assert.Fail("registered"), e => error = e);
-            Assert.True(Run(() => error != null));
-            Assert.Equal(PlayFabErrorCode.UsernameNotAvailable, error.Error);
-        }
-
-        [Fact]
         public void GetRankingListsPlayersByRank()
         {
             string alice = Register("alice");

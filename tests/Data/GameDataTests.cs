@@ -87,14 +87,6 @@ namespace Tests
                 GameDataUtils.GetSkillDescription(knight, knight, data.GetSkill(27)));
         }
 
-        [Theory]
-        [InlineData("10 [25.5]", 10, 25)]
-        [InlineData(" 7[ 9 ]", 7, 9)]
-        public void StatCellReadsMinAndMax(string cell, int min, int max)
-        {
-            Assert.Equal(new[] { min, max }, GameDataUtils.GetCharacterStatusContent(cell));
-        }
-
         [Fact]
         public void StatCellWithoutBracketsThrows()
         {

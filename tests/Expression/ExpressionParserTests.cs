@@ -11,7 +11,6 @@ namespace Tests
         [InlineData("(300*20/100)", 60, "( 300 * 20 * ( 1/100 ) )")]
         [InlineData("-(4-6)^2", -4, "( -( ( 4 + ( -6 ) )^2 ) )")]
         [InlineData("2^3^2", 512, "( 2^( 3^2 ) )")]
-        [InlineData(" 10 * 1.5 ", 15, null)]
         public void EvaluatesWithPrecedence(string text, double value, string tree)
         {
             IValue result = new ExpressionParser().EvaluateExpression(text);

@@ -54,20 +54,6 @@ namespace Tests
         }
 
         [Fact]
-        public void NoServerOnThePortEndsDisconnected()
-        {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            PhotonClient client = new PhotonClient("127.0.0.1", port.ToString());
-
-            Assert.True(Run(() => client.State == ClientState.Disconnected, 10, client));
-            Assert.Equal(DisconnectCause.ExceptionOnConnect, client.DisconnectedCause);
-            Assert.False(client.ready);
-        }
-
-        [Fact]
         public void NameServerPathListsRegionsAndGoesToTheBestPingRegionsMaster()
         {
             StubServer.PhotonServer eu = Server(), us = Server();

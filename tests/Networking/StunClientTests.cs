@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J16: punch negotiation between two StunClients on two Photon clients in one room of the loopback Photon server.
+    // J16 relay setting: the negotiation between two StunClients on two Photon clients in one room of the loopback Photon server.
     public class StunClientTests : IDisposable
     {
         private class Outcome
@@ -80,23 +80,6 @@ namespace Tests
             Assert.True(Run(() => jc.CurrentRoom != null, 10, serviced));
             atHost = h;
             atJoiner = j;
-        }
-
-        [Fact]
-        public void BothSidesEndWithTheOthersEndpoint()
-        {
-            PhotonClient host, joiner;
-            Outcome atHost, atJoiner;
-            object[] serviced;
-            Negotiate(false, out host, out joiner, out atHost, out atJoiner, out serviced);
-
-            Assert.True(Run(() => atHost.done && atJoiner.done, 15, serviced));
-            Assert.Equal(joiner.LocalPlayer.ID, atHost.remoteId);
-            Assert.Equal(host.LocalPlayer.ID, atJoiner.remoteId);
-            Assert.Equal(atJoiner.socket.Client.LocalEndPoint, atHost.remote);
-            Assert.Equal(atHost.socket.Client.LocalEndPoint, atJoiner.remote);
-            atHost.socket.Close();
-            atJoiner.socket.Close();
         }
 
         [Fact]

@@ -49,7 +49,7 @@ namespace Tests
                 process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
-                Send("type UsernameInput " + name, "press LoginButton", "until PlayButton 30");
+                Send("type UsernameInput " + name, "press LoginButton", "until PlayButton 30", "screen");
             }
 
             public void Send(params string[] actions)
@@ -72,20 +72,27 @@ namespace Tests
             public void Dispose() { Kill(); process.Dispose(); }
         }
 
-        // The host presses play first; the second presses once the host's match is listed, so it joins within the host's search time
-        // (20 s of game time). The punch takes real time, so it runs unscaled.
+        // The host presses play once both are logged in, the second once the host's match is listed. The host's search ends
+        // with an AI opponent after 20 s of game time, up to 9 of them gone by then and up to 9 more for the second's search
+        // and join: where a slow machine misses it, both start again. The punch takes real time, so it runs unscaled.
         (Game host, Game client) Meet(string connection, int timeScale = 3)
         {
             string[] args = { "autoBattle", "timeScale=" + timeScale, "connection=" + connection, "photon=127.0.0.1:" + photon.Port, "stun=127.0.0.1:" + stun.Port };
-            Game host = new Game("alice", dir, args), client = new Game("bob", dir, args);
-            games.Add(host);
-            games.Add(client);
-            host.Send("press PlayButton");
-            Assert.True(host.WaitFor("Match successful created", 20));
-            client.Send("press PlayButton");
-            Assert.True(client.WaitFor("Player connected as client!", 20));
-            Assert.True(host.WaitFor("BeginDisconnectMonitoring", 20) && client.WaitFor("BeginDisconnectMonitoring", 20));
-            return (host, client);
+            for (int attempt = 1; ; attempt++)
+            {
+                Game host = new Game("alice", dir, args), client = new Game("bob", dir, args);
+                games.Add(host);
+                games.Add(client);
+                Assert.True(host.WaitFor("[PlayButton", 30) && client.WaitFor("[PlayButton", 30));
+                host.Send("press PlayButton");
+                Assert.True(host.WaitFor("Match successful created", 20));
+                client.Send("press PlayButton");
+                if (client.WaitFor("Player connected as client!", 20) && host.WaitFor("BeginDisconnectMonitoring", 20) && client.WaitFor("BeginDisconnectMonitoring", 20))
+                    return (host, client);
+                Assert.True(attempt < 3, "the two starts did not meet");
+                games.ForEach(g => g.Dispose());
+                games.Clear();
+            }
         }
 
         [Fact]
@@ -105,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J16_PunchConnectsOverThePunchedPort()
+        public void J21_PunchConnectsOverThePunchedPort()
         {
             (Game host, Game client) = Meet("PUNCH_RELAY", 1);
             Assert.True(host.Has("NATServer created. Listening on port"));
