@@ -60,35 +60,24 @@ namespace Tests
             }, seconds);
         }
 
-        // The host creates the room, then the other client joins it; each has its StunClient from the start.
-        private void Negotiate(bool relay, out PhotonClient host, out PhotonClient joiner, out Outcome atHost, out Outcome atJoiner, out object[] serviced)
-        {
-            host = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
-            joiner = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
-            Outcome h = new Outcome(), j = new Outcome();
-            StunClient hostStun = new StunClient(host, (s, r, id) => { h.done = true; h.socket = s; h.remote = r; h.remoteId = id; });
-            StunClient joinerStun = new StunClient(joiner, (s, r, id) => { j.done = true; j.socket = s; j.remote = r; j.remoteId = id; });
-            hostStun.setRelay(relay);
-            joinerStun.setRelay(relay);
-            serviced = new object[] { host, joiner, hostStun, joinerStun };
-            PhotonClient hc = host, jc = joiner;
-            Assert.True(Run(() => hc.ready && jc.ready, 10, serviced));
-
-            host.OpCreateRoom("stun", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
-            Assert.True(Run(() => hc.CurrentRoom != null, 10, serviced));
-            joiner.OpJoinRoom("stun");
-            Assert.True(Run(() => jc.CurrentRoom != null, 10, serviced));
-            atHost = h;
-            atJoiner = j;
-        }
-
+        // The host creates the room, then the other client joins it; each has its StunClient, set to relay, from the start.
         [Fact]
         public void WithRelayTheJoiningClientEndsWithNulls()
         {
-            PhotonClient host, joiner;
-            Outcome atHost, atJoiner;
-            object[] serviced;
-            Negotiate(true, out host, out joiner, out atHost, out atJoiner, out serviced);
+            PhotonClient host = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
+            PhotonClient joiner = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
+            Outcome atHost = new Outcome(), atJoiner = new Outcome();
+            StunClient hostStun = new StunClient(host, (s, r, id) => atHost.done = true);
+            StunClient joinerStun = new StunClient(joiner, (s, r, id) => { atJoiner.done = true; atJoiner.socket = s; atJoiner.remote = r; atJoiner.remoteId = id; });
+            hostStun.setRelay(true);
+            joinerStun.setRelay(true);
+            object[] serviced = { host, joiner, hostStun, joinerStun };
+            Assert.True(Run(() => host.ready && joiner.ready, 10, serviced));
+
+            host.OpCreateRoom("stun", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
+            Assert.True(Run(() => host.CurrentRoom != null, 10, serviced));
+            joiner.OpJoinRoom("stun");
+            Assert.True(Run(() => joiner.CurrentRoom != null, 10, serviced));
 
             Assert.True(Run(() => atJoiner.done, 10, serviced));
             Assert.Null(atJoiner.socket);

@@ -10,9 +10,7 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        AnimationClip[] clips = new AnimationClip[0];
-        public RuntimeAnimatorController() { }
-        public AnimationClip[] animationClips => clips;
+        public AnimationClip[] animationClips { get; } = new AnimationClip[0];
     }
 
     public class Animator : Behaviour

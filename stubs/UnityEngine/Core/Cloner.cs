@@ -112,7 +112,7 @@ namespace UnityEngine
             }
         }
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldStays)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
@@ -139,8 +139,8 @@ namespace UnityEngine
                     if (c is not Transform) FillDefaults(kv.Value);
                 }
                 Transform rt = root.transform;
-                if (parent is null || worldStays) { rt.m_LocalPosition = src.transform.position; rt.m_LocalRotation = src.transform.rotation; }
-                if (parent is not null) rt.SetParent(parent, worldStays);
+                if (parent is null) { rt.m_LocalPosition = src.transform.position; rt.m_LocalRotation = src.transform.rotation; }
+                else rt.SetParent(parent, false);
             }
             finally { Life.s_Defer--; }
             Life.RefreshTree(root);

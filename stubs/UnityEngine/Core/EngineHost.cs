@@ -155,7 +155,7 @@ namespace UnityEngine
             {
                 if (i.due > Time.s_Time || !s_Invokes.Contains(i)) continue;
                 s_Invokes.Remove(i);
-                if (i.owner.m_Destroyed) { s_Invokes.Remove(i); continue; }
+                if (i.owner.m_Destroyed) continue;
                 var m = Life.FindMethod(i.owner.GetType(), i.method, 0);
                 if (m == null) LogError(string.Format("Trying to Invoke method: {0}.{1} couldn't be called.", i.owner.GetType().Name, i.method));
                 else Life.Invoke(m, i.owner, null, false);

@@ -46,8 +46,8 @@ namespace UnityEngine
         }
 
         // Instantiate
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, true);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false);
+        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null);
+        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
 
