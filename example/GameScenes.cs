@@ -151,9 +151,9 @@ public static class GameScenes
         CharacterBehaviour c = go.AddComponent<CharacterBehaviour>();
         c.walkSpeed = 4f;
         c.rotateSpeed = 10f;
-        c.anim = go.AddComponent<CharacterAnimator>();
         GameObject body = new GameObject("Body");
         body.transform.SetParent(go.transform, false);
+        c.anim = body.AddComponent<CharacterAnimator>();
         c.anim.anim = Anim(body);
         c.socketSkill = new GameObject("Socket").transform;
         c.socketSkill.SetParent(go.transform, false);

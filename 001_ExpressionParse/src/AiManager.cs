@@ -231,7 +231,7 @@ public class AiManager
 
                     LoadSegmentProfiles(segment, loadingProfiles, delegate(PlayFabError error)
                     {
-                        LoadingAI();
+                        aiSegmentId = string.Empty;
                     });
                 });
 
@@ -241,7 +241,7 @@ public class AiManager
             UnityEngine.Debug.Log("Request AI profiles from segment: " + aiSegmentId);
             LoadSegmentProfiles(aiSegmentId, loadingProfiles, delegate(PlayFabError error)
                     {
-                        LoadingAI();
+                        aiSegmentId = string.Empty;
                     });
         };
 

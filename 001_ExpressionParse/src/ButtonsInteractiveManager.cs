@@ -98,7 +98,7 @@ public class ButtonsInteractiveManager : MonoBehaviour {
 }
 
 [Serializable]
-public struct ButtonsInteractiveGroup{
+public class ButtonsInteractiveGroup{
 	public int id;
 	public bool hasController;
 	public List<ButtonsInteractiveContent> contents;

@@ -18,6 +18,7 @@ public class CharacterActions
     {
         iconId = action.iconId;
         name = action.name;
+        passTurn = action.passTurn;
         config = action.config;
         effects = new List<ActionEffect> (action.effects);
         breakTurnEffect = new List<ActionType> (action.breakTurnEffect);

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 public class CharacterBehaviour : HexagonTableContent
 {
@@ -66,7 +67,7 @@ public class CharacterBehaviour : HexagonTableContent
         GuiGameplayManager guiManager = GuiGameplayManager.Instance;
 
         // Cycle for effect Over Turn
-        foreach (TurnEffect effect in caster.effectForTurn)
+        foreach (TurnEffect effect in new List<TurnEffect>(caster.effectForTurn))
         {
             switch (effect.type)
             {
@@ -325,7 +326,7 @@ public class CharacterBehaviour : HexagonTableContent
                     int cutIndex = parts.Count - int.Parse(effect.indexs[2]);
                     parts.RemoveRange(cutIndex, parts.Count - cutIndex);
                     config.toPart = parts[parts.Count - 1];
-                    rotines.Add(new EffectCorotine() { corotine = Walk(caster, parts, float.Parse(effect.indexs[0]), effect.indexs[1]), isAsync = false });
+                    rotines.Add(new EffectCorotine() { corotine = Walk(caster, parts, float.Parse(effect.indexs[0], CultureInfo.InvariantCulture), effect.indexs[1]), isAsync = false });
 
                     if (config.toPart != caster.tablePart)
                     {
@@ -338,10 +339,10 @@ public class CharacterBehaviour : HexagonTableContent
                 if (CheckTarget(caster, effect.target, partsEffect[0]))
                 {
                     config.toPart = partsEffect[0];
-                    float jumpTime = float.Parse(effect.indexs[0]);
-                    print(string.Format("JumpTime: {0}; WaitingTime: {1} ", jumpTime, float.Parse(effect.indexs[0])));
-                    rotines.Add(new EffectCorotine() { corotine = Jump(caster, partsEffect[0].transform.position, jumpTime, float.Parse(effect.indexs[2]), effect.indexs[3]), isAsync = true });
-                    float awaitTime = float.Parse(effect.indexs[1]);
+                    float jumpTime = float.Parse(effect.indexs[0], CultureInfo.InvariantCulture);
+                    print(string.Format("JumpTime: {0}; WaitingTime: {1} ", jumpTime, float.Parse(effect.indexs[0], CultureInfo.InvariantCulture)));
+                    rotines.Add(new EffectCorotine() { corotine = Jump(caster, partsEffect[0].transform.position, jumpTime, float.Parse(effect.indexs[2], CultureInfo.InvariantCulture), effect.indexs[3]), isAsync = true });
+                    float awaitTime = float.Parse(effect.indexs[1], CultureInfo.InvariantCulture);
                     awaitTime /= (caster.tablePart.transform.position - partsEffect[0].transform.position).magnitude - 0.3f;
                     awaitTime *= (caster.tablePart.transform.position - partsEffect[0].transform.position).magnitude;
                     print("JumpWait: " + awaitTime);
@@ -410,7 +411,7 @@ public class CharacterBehaviour : HexagonTableContent
                 rotines.Add(new EffectCorotine() { corotine = CameraShakeTarget(caster, effect, partsEffect), isAsync = true });
                 break;
             case ActionType.WaitingTime:
-                Vector2 timeToWait = new Vector2(float.Parse(effect.indexs[0]), float.Parse(effect.indexs[1]));
+                Vector2 timeToWait = new Vector2(float.Parse(effect.indexs[0], CultureInfo.InvariantCulture), float.Parse(effect.indexs[1], CultureInfo.InvariantCulture));
                 BattleManager.UpdateRandom();
                 rotines.Add(new EffectCorotine() { corotine = YieldRotine(new WaitForSeconds(timeToWait.x >= timeToWait.y ? timeToWait.x : Random.Range(timeToWait.x, timeToWait.y))), isAsync = false });
                 break;
@@ -1105,7 +1106,6 @@ public class CharacterBehaviour : HexagonTableContent
 
             if (selectPart == null)
             {
-                lastPart = null;
                 break;
             }
 
@@ -1196,7 +1196,7 @@ public class CharacterBehaviour : HexagonTableContent
             case 0:
                 if (projectile.automaticBehaviour)
                 {
-                    Vector3 fakePoint = new Vector3(diff.x * 100, caster.socketSkill.position.y, diff.z * 100);
+                    Vector3 fakePoint = new Vector3(diff.x * 100, 0, diff.z * 100);
 
                     targetPoint = fakePoint + caster.socketSkill.position;
                     distance = (projectile.transform.position - targetPoint).magnitude;
@@ -1207,7 +1207,7 @@ public class CharacterBehaviour : HexagonTableContent
                 }
                 break;
             case 1:
-                heightPoint.y = distance * float.Parse(effect.indexs[1]);
+                heightPoint.y = distance * float.Parse(effect.indexs[1], CultureInfo.InvariantCulture);
                 break;
             default:
                 break;
@@ -1388,7 +1388,7 @@ public class CharacterBehaviour : HexagonTableContent
 
     private static IEnumerator WaveAttack(CharacterBehaviour caster, HexagonTablePart center, ActionEffect effect, int maxRange, EffectType effectType)
     {
-        float delay = float.Parse(effect.indexs[0]);
+        float delay = float.Parse(effect.indexs[0], CultureInfo.InvariantCulture);
         List<List<HexagonTablePart>> wave = HexagonTableManager.Instance.GetWaveForRange(center, maxRange, true, true, false);
 
         List<string> multiplyIndexs = new List<string>(effect.indexs[1].Split('&'));
@@ -1404,7 +1404,7 @@ public class CharacterBehaviour : HexagonTableContent
             {
                 if (CheckTarget(caster, effect.target, part))
                 {
-                    float mult = float.Parse(multiplyIndexs[i].Replace(" ", string.Empty).Replace("&", string.Empty));
+                    float mult = float.Parse(multiplyIndexs[i].Replace(" ", string.Empty).Replace("&", string.Empty), CultureInfo.InvariantCulture);
                     TakeDamage(caster, part.content, (int)(caster.status.attack * mult), effectType, effect.indexs[1].ToLower() == "true", false);
                 }
             }
@@ -1414,8 +1414,9 @@ public class CharacterBehaviour : HexagonTableContent
 
     private static IEnumerator AttackDelay(CharacterBehaviour caster, List<HexagonTablePart> parts, ActionEffect effect, EffectType damageType)
     {
+        parts = new List<HexagonTablePart>(parts);
         SortTablePartDistance(ref parts, caster.transform.position);
-        float delay = float.Parse(effect.indexs[2]);
+        float delay = float.Parse(effect.indexs[2], CultureInfo.InvariantCulture);
         foreach (HexagonTablePart part in parts)
         {
             yield return new WaitForSeconds(delay);
@@ -1428,21 +1429,21 @@ public class CharacterBehaviour : HexagonTableContent
 
     private static void BasicAttackTarget(CharacterBehaviour caster, CharacterBehaviour target, ActionEffect effect, EffectType effectType)
     {
-        LogManager.PrintLog(string.Format("User[{0}] : {1} Attack {2} => {3} Total Damager", caster.userId, GameManager.Instance.data.GetCharacter(caster.characterId).name, GameManager.Instance.data.GetCharacter(target.characterId).name, (int)(caster.status.attack * float.Parse(effect.indexs[0]))));
-        TakeDamage(caster, target, (int)(effectType == EffectType.Physical ? caster.status.attack * float.Parse(effect.indexs[0]) : caster.status.power * float.Parse(effect.indexs[0])), effectType, effect.indexs[1].ToLower() == "true", false);
+        LogManager.PrintLog(string.Format("User[{0}] : {1} Attack {2} => {3} Total Damager", caster.userId, GameManager.Instance.data.GetCharacter(caster.characterId).name, GameManager.Instance.data.GetCharacter(target.characterId).name, (int)(caster.status.attack * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture))));
+        TakeDamage(caster, target, (int)(effectType == EffectType.Physical ? caster.status.attack * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture) : caster.status.power * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture)), effectType, effect.indexs[1].ToLower() == "true", false);
     }
 
     private static void HealPercentLifeTarget(CharacterBehaviour caster, CharacterBehaviour target, ActionEffect effect)
     {
-        int valueToHeal = (int)(target.statusBasic.health * (float.Parse(effect.indexs[0]) / 100f));
+        int valueToHeal = (int)(target.statusBasic.health * (float.Parse(effect.indexs[0], CultureInfo.InvariantCulture) / 100f));
         LogManager.PrintLog(string.Format("User[{0}] : {1} Heal {2} => {3} Total Heal", caster.userId, GameManager.Instance.data.GetCharacter(caster.characterId).name, GameManager.Instance.data.GetCharacter(target.characterId).name, valueToHeal));
         TakeHeal(caster, target, valueToHeal);
     }
 
     private static void HealPowerTarget(CharacterBehaviour caster, CharacterBehaviour target, ActionEffect effect)
     {
-        LogManager.PrintLog(string.Format("User[{0}] : {1} Heal {2} => {3} Total Heal", caster.userId, GameManager.Instance.data.GetCharacter(caster.characterId).name, GameManager.Instance.data.GetCharacter(target.characterId).name, (int)(caster.status.power * float.Parse(effect.indexs[0]))));
-        TakeHeal(caster, target, (int)(caster.status.power * float.Parse(effect.indexs[0])));
+        LogManager.PrintLog(string.Format("User[{0}] : {1} Heal {2} => {3} Total Heal", caster.userId, GameManager.Instance.data.GetCharacter(caster.characterId).name, GameManager.Instance.data.GetCharacter(target.characterId).name, (int)(caster.status.power * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture))));
+        TakeHeal(caster, target, (int)(caster.status.power * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture)));
     }
 
     //################################################################################/
@@ -1806,7 +1807,7 @@ public class CharacterBehaviour : HexagonTableContent
             yield break;
         }
 
-        int realReflect = Mathf.FloorToInt(float.Parse(effect.indexs[2]) * value);
+        int realReflect = Mathf.FloorToInt(float.Parse(effect.indexs[2], CultureInfo.InvariantCulture) * value);
 
         if (realReflect < 0)
         {
@@ -1837,7 +1838,7 @@ public class CharacterBehaviour : HexagonTableContent
             turnCount = int.Parse(effect.indexs[0]),
             type = ActionType.Bleeding,
             effectType = effectType,
-            indexs = new List<string>() { ((int)(caster.status.attack * float.Parse(effect.indexs[1]))).ToString() }
+            indexs = new List<string>() { ((int)(caster.status.attack * float.Parse(effect.indexs[1], CultureInfo.InvariantCulture))).ToString() }
         };
         AddEffectForTurn(turnEffect, target, target);
     }
@@ -1932,7 +1933,7 @@ public class CharacterBehaviour : HexagonTableContent
     private static IEnumerator ChangeStatusTarget(CharacterBehaviour caster, CharacterBehaviour target, ActionEffect effect, EffectType effectType)
     {
         bool isPercentValue = effect.indexs[1].ToLower() == "true";
-        float indexValue = float.Parse(effect.indexs[2]);
+        float indexValue = float.Parse(effect.indexs[2], CultureInfo.InvariantCulture);
 
         int changeValue = 0;
         string changeDescription = string.Empty;
@@ -2041,6 +2042,7 @@ public class CharacterBehaviour : HexagonTableContent
     private static IEnumerator CleanStatusEffectTarget(CharacterBehaviour caster, CharacterBehaviour target)
     {
         bool ignoreRemove = false;
+        bool sneakRemoved = false;
         for (int i = target.effectForTurn.Count - 1; i >= 0; i--)
         {
             ignoreRemove = false;
@@ -2048,6 +2050,12 @@ public class CharacterBehaviour : HexagonTableContent
             {
                 case ActionType.Invulnerable:
                     target.invulnerableCount--;
+                    break;
+                case ActionType.Rooting:
+                    target.StartCoroutine(RootingBehaviour(target.effectForTurn[i], false));
+                    break;
+                case ActionType.Sneak:
+                    sneakRemoved = true;
                     break;
                 case ActionType.SpellLocal:
                 case ActionType.Protection:
@@ -2079,6 +2087,10 @@ public class CharacterBehaviour : HexagonTableContent
                 continue;
             }
             RemoveEffectForTurn(target, i, ref target.effectForTurn);
+        }
+        if (sneakRemoved)
+        {
+            target.StartCoroutine(SneakBehaviour(target, false));
         }
     }
 
@@ -2141,13 +2153,13 @@ public class CharacterBehaviour : HexagonTableContent
 
     private static IEnumerator SoundBehaviour(ActionEffect effect)
     {
-        yield return new WaitForSeconds(float.Parse(effect.indexs[2]));
+        yield return new WaitForSeconds(float.Parse(effect.indexs[2], CultureInfo.InvariantCulture));
         SoundController.CallSound(int.Parse(effect.indexs[1]), int.Parse(effect.indexs[0]));
     }
 
     private static IEnumerator CameraShake(ActionEffect effect)
     {
-        yield return new WaitForSeconds(float.Parse(effect.indexs[1]));
+        yield return new WaitForSeconds(float.Parse(effect.indexs[1], CultureInfo.InvariantCulture));
         string shakeIntensive = effect.indexs[0] == "1" ? "ShakeCamHard" : "ShakeCamSoft";
         HexagonTableManager.Instance.gameCameraAnimator.SetTrigger(shakeIntensive);
     }
@@ -2155,7 +2167,7 @@ public class CharacterBehaviour : HexagonTableContent
     private static IEnumerator CameraShakeTarget(CharacterBehaviour caster, ActionEffect effect, List<HexagonTablePart> parts)
     {
         string shakeIntensive = effect.indexs[0] == "1" ? "ShakeCamHard" : "ShakeCamSoft";
-        float delayTime = float.Parse(effect.indexs[1]);
+        float delayTime = float.Parse(effect.indexs[1], CultureInfo.InvariantCulture);
 
         foreach (HexagonTablePart part in parts)
         {
@@ -2391,6 +2403,10 @@ public class CharacterBehaviour : HexagonTableContent
                             lessAngle = currentAngle;
                         }
                     }
+                }
+                else
+                {
+                    reference = new List<HexagonTablePart>(list);
                 }
                 break;
             case 6:

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using PlayFab;
 using PlayFab.ClientModels;
+using System.Globalization;
 
 [Serializable]
 public struct UnregisterMatch
@@ -204,7 +205,7 @@ public class ConnectionController
                 GetUserInventory = true,
                 GetCharacterInventories = true,
                 GetCharacterList = true,
-                PlayerStatisticNames = new List<string>{"Rank"},
+                PlayerStatisticNames = new List<string>{"Rank", "Wins", "Loses"},
                 ProfileConstraints = new PlayerProfileViewConstraints
                 {
                     ShowStatistics = true
@@ -322,6 +323,7 @@ public class ConnectionController
 
     static void LoginFail(PlayFabError error)
     {
+        PrintPlayFabError(error);
     }
 
     public static IEnumerator Ping()
@@ -363,7 +365,7 @@ public class ConnectionController
         string resultJson =  result.FunctionResult.ToString();
 
         PingResultModel model = (PingResultModel)JsonUtility.FromJson(resultJson, typeof(PingResultModel));
-        float latency = float.Parse(model.ping) - pingDelay;
+        float latency = float.Parse(model.ping, CultureInfo.InvariantCulture) - pingDelay;
         lastPingDate = DateTime.Now.AddMilliseconds(-((int)(latency * 1000.0f)));
 
 
@@ -396,17 +398,18 @@ public class ConnectionController
                 matchID = matchID,
             }
         };
-        PlayFabClientAPI.ExecuteCloudScript(request, result => { PrintExecuteCloudScriptResult(result); }, error => { });
+        PlayFabClientAPI.ExecuteCloudScript(request, result => { PrintExecuteCloudScriptResult(result); }, error => { PrintPlayFabError(error); });
     }
 
     public static void UpdateUnregisterMatchs(Action callback = null)
     {
         unregisterMatchs = UnregisterMatch.GetUnregisterMatchs();
+        int sending = unregisterMatchs.Count;
 
         Action<int> register = null;
         register = (count) =>
         {
-            if (count < unregisterMatchs.Count)
+            if (count < sending)
             {
                 var match = unregisterMatchs[count];
                 UpdateRanking(match.playerID, match.otherID, match.winState, match.isAI, null);
@@ -418,7 +421,8 @@ public class ConnectionController
                 if (callback != null)
                     callback();
 
-                unregisterMatchs = new List<UnregisterMatch>();
+                // a result that failed to send was added again behind the ones sent here
+                unregisterMatchs.RemoveRange(0, sending);
                 UnregisterMatch.SaveUnregisterMatchs(unregisterMatchs);
             }
 
@@ -478,7 +482,7 @@ public class ConnectionController
             if (callback != null)
                 callback();
 
-        }, error => { PrintPlayFabError(error); if (callback != null) callback(); });
+        }, error => { PrintPlayFabError(error); RegisterMissingMatch(thisId, otherId, winState, isAI); if (callback != null) callback(); });
 
     }
 

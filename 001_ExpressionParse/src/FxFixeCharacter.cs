@@ -17,6 +17,7 @@ public class FxFixeCharacter : FxContent
 
         isEnable = state;
         gameObject.SetActive(state);
+        CancelInvoke("EndTime");
 
         if(state)
         {

@@ -76,6 +76,7 @@ public class GUIGameplayLifeEffect : MonoBehaviour
         targetValue = valor;
         if (gameObject.activeInHierarchy)
         {
+            StopAllCoroutines();
             StartCoroutine(SmoothLife());
         }
         else
@@ -128,11 +129,11 @@ public class GUIGameplayLifeEffect : MonoBehaviour
             }
             else
             {
-                // Eases part of the way each frame and stops once the eased value drops below
-                // 0.05.
+                // Eases part of the way each frame and stops once the eased value is within
+                // 0.05 of the target.
                 diff = Mathf.Lerp(realValor, targetValue, speed * Time.deltaTime);
                 SetRealValor = diff;
-                if (diff < 0.05f)
+                if (Mathf.Abs(targetValue - diff) < 0.05f)
                     break;
             }
             yield return new WaitForEndOfFrame();

@@ -381,11 +381,12 @@ public class GuiGameplayManager : MonoBehaviour
 
     /// <summary>
     /// The target button gets targetAction and every other button gets genericAction.
-    /// passTurnAction is appended to the given list before the loop, so it always takes part.
+    /// passTurnAction is appended to a copy of the given list before the loop, so it always takes
+    /// part.
     /// </summary>
     public void SetActionListState(List<GuiGameplayAction> list, GuiActionState genericAction, GuiGameplayAction target = null, GuiActionState targetAction = GuiActionState.Normalized)
     {
-        list.Add(passTurnAction);
+        list = new List<GuiGameplayAction>(list) { passTurnAction };
         foreach (GuiGameplayAction g in list)
         {
             if (target != null && target == g)
@@ -530,7 +531,7 @@ public class GuiGameplayManager : MonoBehaviour
             }
         }
 
-        float cP = (p - last.valor) / (curr.valor - last.valor);
+        float cP = curr.valor == last.valor ? 0 : (p - last.valor) / (curr.valor - last.valor);
         timeBar.color = Color.Lerp(last.color, curr.color, cP);
     }
     #endregion

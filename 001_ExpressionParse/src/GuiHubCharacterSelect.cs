@@ -31,11 +31,26 @@ public class GuiHubCharacterSelect : MonoBehaviour
         info = newInfo;
         if (info == null)
         {
-            characterName.text = "EMPTY";
-            level.text = "0";
-            icon.sprite = null;
-            cardsCount.text = "0/0";
-            cardsBar.fillAmount = 0;
+            if (characterName != null)
+            {
+                characterName.text = "EMPTY";
+            }
+            if (level != null)
+            {
+                level.text = "0";
+            }
+            if (icon != null)
+            {
+                icon.sprite = null;
+            }
+            if (cardsCount != null)
+            {
+                cardsCount.text = "0/0";
+            }
+            if (cardsBar != null)
+            {
+                cardsBar.fillAmount = 0;
+            }
             gameObject.SetActive(false);
             return;
         }

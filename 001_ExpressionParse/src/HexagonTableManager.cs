@@ -1028,6 +1028,10 @@ public class HexagonTableManager : MonoBehaviour {
             }
         }
 
+        if (better < 0) {
+            return calculatedPath; //Nenhum caminho chegou ao fim, fica o caminho normal
+        }
+
         List<HexagonTablePart> result = new List<HexagonTablePart>();
         StarNode current = collapseList[better];
 

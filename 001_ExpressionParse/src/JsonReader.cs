@@ -8,6 +8,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TranslateGameDataUtils;
+using System.Globalization;
 
 /// <summary>
 /// Read all data imported.
@@ -27,8 +28,8 @@ public class JsonReader
 
         // Only row 0 of GAME_BALANCING is read; an empty table makes this index throw before any
         // setting is changed.
-        BattleManager.maxTimeToPlay = float.Parse(resourceData.GAME_BALANCING[0].BATTLE_MaxTurnTime);
-        BattleManager.alertTime = float.Parse(resourceData.GAME_BALANCING[0].BATTLE_AlertTurnTime);
+        BattleManager.maxTimeToPlay = float.Parse(resourceData.GAME_BALANCING[0].BATTLE_MaxTurnTime, CultureInfo.InvariantCulture);
+        BattleManager.alertTime = float.Parse(resourceData.GAME_BALANCING[0].BATTLE_AlertTurnTime, CultureInfo.InvariantCulture);
         // Any text containing true, in any letter case, turns the flag on.
         CharacterBehaviour.canWalkAndSkill = resourceData.GAME_BALANCING[0].BATTLE_CanWalkAndSpell.ToLower().Contains("true");
         // The table gives a whole percent, which is stored as a fraction: 25 becomes 0.25.
@@ -40,15 +41,15 @@ public class JsonReader
         data.rank.BaseDivisor = int.Parse(resourceData.GAME_BALANCING[0].RANK_BaseDivisor);
         data.rank.RatioDivisor = int.Parse(resourceData.GAME_BALANCING[0].RANK_RatioDivisor);
 
-        ConnectionController.pingDelay = float.Parse(resourceData.GAME_BALANCING[0].NETWORKING_PingDelay);
-        ConnectionController.maxPingTime = float.Parse(resourceData.GAME_BALANCING[0].NETWORKING_MaxPingTime);
-        GuiPersistentManager.matchmakerTimeOut = float.Parse(resourceData.GAME_BALANCING[0].NETWORKING_MatchmakinTimeOut);
+        ConnectionController.pingDelay = float.Parse(resourceData.GAME_BALANCING[0].NETWORKING_PingDelay, CultureInfo.InvariantCulture);
+        ConnectionController.maxPingTime = float.Parse(resourceData.GAME_BALANCING[0].NETWORKING_MaxPingTime, CultureInfo.InvariantCulture);
+        GuiPersistentManager.matchmakerTimeOut = float.Parse(resourceData.GAME_BALANCING[0].NETWORKING_MatchmakinTimeOut, CultureInfo.InvariantCulture);
 
-        GUIGameplayValueEffect.appearTime = float.Parse(resourceData.GAME_BALANCING[0].GUI_FxHealthChangeValueAppearTime);
-        GUIGameplayValueEffect.viewTime = float.Parse(resourceData.GAME_BALANCING[0].GUI_FxHealthChangeValueViewTime);
+        GUIGameplayValueEffect.appearTime = float.Parse(resourceData.GAME_BALANCING[0].GUI_FxHealthChangeValueAppearTime, CultureInfo.InvariantCulture);
+        GUIGameplayValueEffect.viewTime = float.Parse(resourceData.GAME_BALANCING[0].GUI_FxHealthChangeValueViewTime, CultureInfo.InvariantCulture);
 
-        AiBehaviour.aiSimulateTime = float.Parse(resourceData.GAME_BALANCING[0].AI_SimulateTime);
-        AiBehaviour.aiAutoBattleTime = float.Parse(resourceData.GAME_BALANCING[0].AI_AutoBattleTime);
+        AiBehaviour.aiSimulateTime = float.Parse(resourceData.GAME_BALANCING[0].AI_SimulateTime, CultureInfo.InvariantCulture);
+        AiBehaviour.aiAutoBattleTime = float.Parse(resourceData.GAME_BALANCING[0].AI_AutoBattleTime, CultureInfo.InvariantCulture);
     }
 
     /// <summary>

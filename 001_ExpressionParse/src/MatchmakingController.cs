@@ -491,7 +491,7 @@ public class MatchmakingController : MonoBehaviour
         NetworkServer.RegisterHandler(NETWORKING_MESSAGES.START_GAME, OnStartGame);
         NetworkServer.RegisterHandler(NETWORKING_MESSAGES.PLAYER_ACTION, OnNetworkingPlayerAction);
         NetworkServer.RegisterHandler(NETWORKING_MESSAGES.SET_CHARACTER_PLAY, OnNetworkingCharacterSet);
-        NetworkServer.RegisterHandler(NETWORKING_MESSAGES.GET_READY_PHASE, OnNetworkingCharacterSet);
+        NetworkServer.RegisterHandler(NETWORKING_MESSAGES.GET_READY_PHASE, OnNetworkingReadyPhase);
         NetworkServer.RegisterHandler(NETWORKING_MESSAGES.GAME_OVER, OnGameOver);
         NetworkServer.RegisterHandler(NETWORKING_MESSAGES.PLAYER_RECEIVED, OnPlayerReceived);
         LogManager.PrintLog("Server Handlers registered!");
@@ -764,6 +764,11 @@ public class MatchmakingController : MonoBehaviour
     {
         NetworkServer.SendToAll(NETWORKING_MESSAGES.SET_CHARACTER_PLAY, netMsg.ReadMessage<SetCharacterPlayMessage>());
 
+    }
+
+    void OnNetworkingReadyPhase(NetworkMessage netMsg)
+    {
+        NetworkServer.SendToAll(NETWORKING_MESSAGES.GET_READY_PHASE, netMsg.ReadMessage<SetCharacterPlayMessage>());
     }
 
     void OnTimeOutGameOver(NetworkMessage netMsg)

@@ -307,8 +307,8 @@ public class Player
     /// </summary>
     public static Player GetClonePlayer(Player clone)
     {
-        // Preferences is a new object, but its selectCharacters is the same list, so team changes
-        // on the clone also change the original; versionName is not copied.
+        // Preferences is a new object with its own copy of selectCharacters, so team changes on the
+        // clone leave the original alone; versionName is not copied.
         return new Player()
         {
             id = clone.id,
@@ -323,7 +323,7 @@ public class Player
             diamonds = clone.diamonds,
             characters = ListUtil.Clone(clone.characters),
             chests = ListUtil.Clone(clone.chests),
-            preferences = new PlayerPreferences() { selectCharacters = clone.preferences.selectCharacters },
+            preferences = new PlayerPreferences() { selectCharacters = new List<int>(clone.preferences.selectCharacters) },
         };
     }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 public class PlayerController : MonoBehaviour
 {
@@ -285,7 +286,7 @@ public class PlayerController : MonoBehaviour
                 case ActionType.ChangeDefensePhysical:
                 case ActionType.ChangeDefenseMagical:
                     {
-                        if (float.Parse (ac.indexs[2]) > 0)
+                        if (float.Parse (ac.indexs[2], CultureInfo.InvariantCulture) > 0)
                             effectType = 1;
                     }
                     break;

@@ -56,6 +56,7 @@ public class SoundManager : MonoBehaviour
             if (adsMute != value)
             {
                 print("Ads Sound: " + value);
+                adsMute = value;
                 if (value)
                 {
                     //Salva valores anteriores
@@ -78,8 +79,6 @@ public class SoundManager : MonoBehaviour
                         Instance.UnmuteSound(true);
                     }
                 }
-
-                adsMute = value;
             }
         }
     }
@@ -244,7 +243,7 @@ public class SoundManager : MonoBehaviour
         {
             effectsMuted = true;
 
-            var array = ListUtil.Plus(new List<List<AudioSource>> { effectsSource, buttonsSource });
+            var array = ListUtil.Plus(new List<List<AudioSource>> { effectsSource, buttonsSource, dinamicSources });
             foreach (AudioSource source in array)
             {
                 source.mute = true;
@@ -269,7 +268,7 @@ public class SoundManager : MonoBehaviour
         {
             effectsMuted = false;
 
-            var array = ListUtil.Plus(new List<List<AudioSource>> { effectsSource, buttonsSource });
+            var array = ListUtil.Plus(new List<List<AudioSource>> { effectsSource, buttonsSource, dinamicSources });
             foreach (AudioSource source in array)
             {
                 source.mute = false;
@@ -309,15 +308,7 @@ public class SoundManager : MonoBehaviour
                 musicVolume = value;
                 break;
         }
-        UpdateAudioSourceVolume(type, value);
-    }
-
-    void UpdateAudioSourceVolume(SoundType type, float value)
-    {
-        foreach(AudioSource audioSource in LoadSourceFromType(type))
-        {
-            audioSource.volume = value*masterVolume;
-        }
+        UpdateAllAudioSourceVolume();
     }
 
     void UpdateAllAudioSourceVolume()
@@ -347,7 +338,7 @@ public class SoundManager : MonoBehaviour
             return;
         }
         dinamicSources.Add(a);
-        a.volume = fxVolume;
+        a.volume = fxVolume * masterVolume;
         a.mute = effectsMuted;
     }
     #endregion

@@ -109,8 +109,8 @@ namespace PlayFab
             data.Pings[playerKey] = now;
 
             string value = (now - last).TotalSeconds > maxTime ? "2" : (now - other).TotalSeconds > maxTime ? "1" : "0";
-            // The caller reads "ping" with float.Parse in its own culture.
-            return new JObject { { "ping", (now - last).TotalSeconds.ToString("0.###", CultureInfo.CurrentCulture) }, { "value", value } };
+            // "ping" is a decimal text with a dot, as a script's number turns into text.
+            return new JObject { { "ping", (now - last).TotalSeconds.ToString("0.###", CultureInfo.InvariantCulture) }, { "value", value } };
         }
 
         static void Log(List<LogStatement> logs, string message)

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -84,10 +87,16 @@ namespace Tests
             int afterWin = GameManager.user.rankValue;
             Assert.True(afterWin > startRank);
             Assert.Equal(0, GameManager.user.rankPosition);
+            Assert.Equal(1, GameManager.user.winCount);
 
-            // A battle left by closing the game keeps its loss for the next login.
+            // A battle left by closing the game keeps its loss for the next login; one that fails to send stays kept.
             ConnectionController.RegisterMissingMatch(alice, bob, 2, false);
-            Assert.NotEqual(string.Empty, PlayerPrefs.GetString("MissingMatchs", string.Empty));
+            Environment.SetEnvironmentVariable("PLAYFAB_STORE_DIR", Path.Combine(folders[0], "store.json", "offline"));
+            bool tried = false;
+            ConnectionController.UpdateUnregisterMatchs(() => tried = true);
+            Assert.True(Run(() => tried));
+            Environment.SetEnvironmentVariable("PLAYFAB_STORE_DIR", folders[0]);
+            Assert.Single(UnregisterMatch.GetUnregisterMatchs());
             Assert.Null(Login("alice"));
             Assert.Equal(string.Empty, PlayerPrefs.GetString("MissingMatchs", string.Empty));
             Assert.Null(Login("alice"));
@@ -108,6 +117,45 @@ namespace Tests
             Assert.True(Run(() => board != null));
             Assert.Equal(new[] { bob, alice }, board.Select(e => e.PlayFabId));
             Assert.Equal(new[] { 0, 1 }, board.Select(e => e.Position));
+        }
+
+        [Fact]
+        public void PingAnswerIsReadAlikeInEveryCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                ExecuteCloudScriptResult answer = new ExecuteCloudScriptResult { FunctionResult = "{\"ping\":\"5.5\",\"value\":\"0\"}" };
+                typeof(ConnectionController).GetMethod("PingResult", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { answer });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            // 5.5 s since the last ping, less the ping delay.
+            Assert.InRange((DateTime.Now - ConnectionController.lastPingDate).TotalSeconds, 5.5 - ConnectionController.pingDelay - 1, 5.5 - ConnectionController.pingDelay + 1);
+        }
+
+        [Fact]
+        public void AiProfilesWithoutTheirSegmentAreAskedForOnce()
+        {
+            Directory.CreateDirectory(folders[0]);
+            File.WriteAllText(Path.Combine(folders[0], "store.json"), "{\"Segments\":[{\"Id\":\"1\",\"Name\":\"All Players\"}]}");
+            StringWriter log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                AiManager.Initialize();
+                EngineHost.RunUntil(() => { Thread.Sleep(5); return false; }, 2f);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Single(Regex.Matches(log.ToString(), "Request AI profiles from segment"));
+            Assert.False(AiManager.Initiliazed);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TranslateGameDataUtils;
 using UnityEngine;
 using Xunit;
@@ -18,9 +19,18 @@ namespace Tests
         }
     }
 
-    public class GameDataTests
+    // On a device whose decimal separator is a comma: the tables' numbers are written with a dot.
+    public class GameDataTests : IDisposable
     {
-        public GameDataTests() { EngineHost.Reset(); }
+        readonly CultureInfo culture = CultureInfo.CurrentCulture;
+
+        public GameDataTests()
+        {
+            EngineHost.Reset();
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        }
+
+        public void Dispose() { CultureInfo.CurrentCulture = culture; }
 
         [Fact]
         public void ShippedTablesLoad()
@@ -49,6 +59,7 @@ namespace Tests
             Assert.Equal(1.5f, CharacterBehaviour.staticSkillMultiply);
             Assert.True(CharacterBehaviour.canWalkAndSkill);
             Assert.Equal(1f, AiBehaviour.aiSimulateTime);
+            Assert.Equal(0.5f, GUIGameplayValueEffect.appearTime);
         }
 
         [Fact]

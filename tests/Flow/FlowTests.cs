@@ -102,6 +102,11 @@ namespace Tests
             Assert.Equal("Mage", GameObject.Find("TeamCard1").transform.Find("Name").GetComponent<Text>().text);
             Assert.Equal("Ranger", GameObject.Find("TeamCard2").transform.Find("Name").GetComponent<Text>().text);
             Assert.Equal(new[] { 1, 3, 2 }, Player.GetLocalPlayer(GameManager.user.id, "hubby").preferences.selectCharacters);
+
+            // A card without its optional parts hides for an empty slot.
+            GuiHubCharacterSelect bare = new GameObject("Bare").AddComponent<GuiHubCharacterSelect>();
+            bare.SetCharacter(null);
+            Assert.False(bare.gameObject.activeSelf);
         }
 
         [Fact]

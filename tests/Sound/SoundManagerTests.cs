@@ -69,7 +69,17 @@ namespace Tests
             SoundManager first = Build();
             first.MuteSound(false);
             first.ChangeAudioSourceVolume(SoundType.EFFECTS, 0.4f);
+            Assert.Equal(0.4f, button.volume, 3);
             first.ChangeMasterVolume(0.5f);
+
+            // A source added while playing follows the volumes and the effects' mute.
+            AudioSource spell = Source(first.gameObject, "Spell");
+            first.AddDinamicSource(spell);
+            Assert.Equal(0.2f, spell.volume, 3);
+            first.MuteSound(true);
+            Assert.True(spell.mute);
+            first.UnmuteSound(true);
+            Assert.False(spell.mute);
             Quit(first);
 
             Build();
@@ -89,6 +99,9 @@ namespace Tests
 
             SoundManager.AdsMute = true;
             Assert.True(effect.mute && button.mute && music.mute);
+            // What is saved during the ad is the player's own choice.
+            Assert.Equal(0, PlayerPrefs.GetInt("effectsMuted"));
+            Assert.Equal(1, PlayerPrefs.GetInt("musicMuted"));
             SoundManager.AdsMute = false;
             Assert.False(effect.mute || button.mute);
             Assert.True(music.mute);

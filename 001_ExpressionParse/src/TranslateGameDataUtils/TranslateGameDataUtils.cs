@@ -8,6 +8,7 @@
 namespace TranslateGameDataUtils
 {
     using System.Collections.Generic;
+    using System.Globalization;
     using ExpressionParse;
 
     /// <summary>
@@ -27,7 +28,7 @@ namespace TranslateGameDataUtils
             // empty and float.Parse throws.
             string value = StringFilter.GetBeforeContent(content, '[').Replace(" ", string.Empty);
             string maxValue = StringFilter.GetContent(content, '[', ']').Replace(" ", string.Empty);
-            return new int[2] { (int)float.Parse(value), (int)float.Parse(maxValue) };
+            return new int[2] { (int)float.Parse(value, CultureInfo.InvariantCulture), (int)float.Parse(maxValue, CultureInfo.InvariantCulture) };
         }
 
         /// <summary>
@@ -228,7 +229,7 @@ namespace TranslateGameDataUtils
                                         // indexs[0] 1.5 gives 15.
                                         strs[j] = ((int)
                                                    (
-                                                        ((int)skill.effectType == 0 ? caster.status.attack : caster.status.power) * float.Parse(effect.indexs[0])
+                                                        ((int)skill.effectType == 0 ? caster.status.attack : caster.status.power) * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture)
                                                    )
                                                   ).ToString();
                                         break;
@@ -236,17 +237,17 @@ namespace TranslateGameDataUtils
                                     case ActionType.HealPercent:
                                         // HealPercent takes indexs[0] as a percent of the target's
                                         // basic health: 20 of 300 gives 60.
-                                        strs[j] = ((int)(target.statusBasic.health * (float.Parse(effect.indexs[0]) / 100))).ToString();
+                                        strs[j] = ((int)(target.statusBasic.health * (float.Parse(effect.indexs[0], CultureInfo.InvariantCulture) / 100))).ToString();
                                         break;
 
                                     case ActionType.HealPower:
-                                        strs[j] = ((int)(caster.status.power * float.Parse(effect.indexs[0]))).ToString();
+                                        strs[j] = ((int)(caster.status.power * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture))).ToString();
                                         break;
 
                                     case ActionType.Bleeding:
                                         // Bleeding uses indexs[1], not indexs[0], as the attack
                                         // multiplier.
-                                        strs[j] = ((int)(caster.status.attack * float.Parse(effect.indexs[1]))).ToString();
+                                        strs[j] = ((int)(caster.status.attack * float.Parse(effect.indexs[1], CultureInfo.InvariantCulture))).ToString();
                                         break;
 
                                     // Other effect types leave the text unchanged, so the index
