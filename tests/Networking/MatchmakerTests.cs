@@ -35,6 +35,10 @@ namespace Tests
             PhotonNetworkManager manager;
             MatchInfo one = Create(StartMatchmaker(out manager), "alpha one", 3);
             Create(StartMatchmaker(out manager), "alpha two", 5);
+            bool? createdAgain = null; // the server refuses a second room of the same name
+            StartMatchmaker(out manager).CreateMatch("alpha one", 2, true, "", "", "", 0, 0, (ok, info, match) => createdAgain = ok);
+            Assert.True(Run(() => createdAgain != null, 10));
+            Assert.False(createdAgain.Value);
             PhotonClient host = BareHost("beta", new List<int>());
             PhotonMatchmaker lister = StartMatchmaker(out manager);
             Assert.True(Run(() => List(lister, 0, 20, "").Count == 3, 10, host));
@@ -90,12 +94,12 @@ namespace Tests
             owner.DestroyMatch(match.networkId, 0, record);
             Assert.True(Run(() => List(other, 0, 20, "owned").Count == 0, 10));
             Assert.False(owner.client.CurrentRoom.IsOpen);
-            bool called = false;
-            Assert.Null(other.JoinMatch(listedId, "", "", "", 0, 0, (ok, info, m) => called = true));
+            string joinAnswer = null;
+            Assert.Null(other.JoinMatch(listedId, "", "", "", 0, 0, (ok, info, m) => joinAnswer = ok ? "ok" : info));
             owner.DropConnection(match.networkId, (NodeID)owner.client.LocalPlayer.ID, 0, record);
             Assert.True(Run(() => owner.client.CurrentRoom == null, 10));
             Assert.Equal(new[] { "ok", "ok", "ok", "ok" }, answers);
-            Assert.False(called);
+            Assert.Equal("No listed match has the given NetworkID.", joinAnswer);
             Assert.Null(other.client.CurrentRoom);
         }
 
@@ -113,6 +117,9 @@ namespace Tests
 
             string answer = null;
             mm.DestroyMatch((NetworkID)1, 0, (ok, info) => answer = ok ? "ok" : info);
+            Assert.Equal("Not connected and/or ready to Photon.", answer);
+            answer = null;
+            mm.JoinMatch((NetworkID)1, "", "", "", 0, 0, (ok, info, m) => answer = ok ? "ok" : info);
             Assert.Equal("Not connected and/or ready to Photon.", answer);
             Assert.Throws<Exception>(() => mm.ListMatches(0, 20, "", false, 0, 0, (ok, info, list) => { }));
             Assert.Throws<Exception>(() => mm.CreateMatch("x", 2, true, "", "", "", 0, 0, (ok, info, m) => { }));

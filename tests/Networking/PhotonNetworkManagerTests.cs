@@ -53,6 +53,9 @@ namespace Tests
             Assert.Equal(PhotonThunderConnectionType.RELAY, PhotonNetworkManager.currentConnectionType);
             Assert.True(manager.matchInfo.usingRelay);
             Assert.Equal(new[] { mm.client.LocalPlayer.ID }, connectRequests);
+
+            host.OpLeaveRoom(); // a host that set no original master leaves: the client is disconnected and stopped
+            Assert.True(Run(() => manager.client == null, 10, host));
         }
     }
 }

@@ -55,9 +55,17 @@ namespace Tests
         [Fact]
         public void ConnectWithoutARegisteredServerFails()
         {
-            PhotonClient clientPhoton = BareClient();
+            PhotonClient clientPhoton = BareClient(), stoppedPhoton = BareClient();
             clientPhoton.OpCreateRoom("empty", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
             Assert.True(Run(() => clientPhoton.CurrentRoom != null, 10, clientPhoton));
+            // a server that stopped is no longer registered in the room
+            stoppedPhoton.OpJoinRoom("empty");
+            Assert.True(Run(() => stoppedPhoton.CurrentRoom != null, 10, clientPhoton, stoppedPhoton));
+            NetworkServerSimple stopped = new NetworkServerSimple { transportLayer = new PhotonTransportLayer(stoppedPhoton) };
+            Assert.True(stopped.Listen(7777, null));
+            Assert.True(Run(() => clientPhoton.CurrentRoom.CustomProperties.ContainsKey("serverPlayerId"), 10, clientPhoton, stoppedPhoton));
+            stopped.Stop();
+            Assert.True(Run(() => !clientPhoton.CurrentRoom.CustomProperties.ContainsKey("serverPlayerId"), 10, clientPhoton, stoppedPhoton));
 
             TransportAdapter.transportLayer = new PhotonTransportLayer(clientPhoton);
             NetworkClient client = new NetworkClient();
@@ -68,6 +76,25 @@ namespace Tests
             Assert.True(Run(() => error != -1, 5, clientPhoton));
             Assert.Equal((int)NetworkError.WrongHost, error);
             Assert.False(client.isConnected);
+        }
+
+        [Fact]
+        public void ServerLeavingBeforeAnyConnectLeavesNothingToReceive()
+        {
+            PhotonClient hostPhoton = BareClient(), clientPhoton = BareClient();
+            hostPhoton.OpCreateRoom("early", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
+            Assert.True(Run(() => hostPhoton.CurrentRoom != null, 10, hostPhoton, clientPhoton));
+            clientPhoton.OpJoinRoom("early");
+            Assert.True(Run(() => clientPhoton.CurrentRoom != null, 10, hostPhoton, clientPhoton));
+            Assert.True(new NetworkServerSimple { transportLayer = new PhotonTransportLayer(hostPhoton) }.Listen(7777, null));
+            PhotonTransportLayer layer = new PhotonTransportLayer(clientPhoton);
+            int clientHost = layer.AddHost(null);
+
+            hostPhoton.OpLeaveRoom();
+            Assert.True(Run(() => clientPhoton.CurrentRoom.PlayerCount == 1, 10, hostPhoton, clientPhoton));
+            int connectionId, channelId, size;
+            byte error;
+            Assert.Equal(NetworkEventType.Nothing, layer.ReceiveFromHost(clientHost, out connectionId, out channelId, new byte[16], 16, out size, out error));
         }
     }
 }

@@ -61,13 +61,14 @@ namespace Tests
         }
 
         // The host creates the room, then the other client joins it; each has its StunClient, set to relay, from the start.
+        // Both end with the relay: the joiner with the host's id, the host with the joiner's.
         [Fact]
         public void WithRelayTheJoiningClientEndsWithNulls()
         {
             PhotonClient host = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
             PhotonClient joiner = new PhotonClient("127.0.0.1", photonServer.Port.ToString());
             Outcome atHost = new Outcome(), atJoiner = new Outcome();
-            StunClient hostStun = new StunClient(host, (s, r, id) => atHost.done = true);
+            StunClient hostStun = new StunClient(host, (s, r, id) => { atHost.done = true; atHost.remoteId = id; });
             StunClient joinerStun = new StunClient(joiner, (s, r, id) => { atJoiner.done = true; atJoiner.socket = s; atJoiner.remote = r; atJoiner.remoteId = id; });
             hostStun.setRelay(true);
             joinerStun.setRelay(true);
@@ -79,11 +80,11 @@ namespace Tests
             joiner.OpJoinRoom("stun");
             Assert.True(Run(() => joiner.CurrentRoom != null, 10, serviced));
 
-            Assert.True(Run(() => atJoiner.done, 10, serviced));
+            Assert.True(Run(() => atJoiner.done && atHost.done, 10, serviced));
             Assert.Null(atJoiner.socket);
             Assert.Null(atJoiner.remote);
             Assert.Equal(host.LocalPlayer.ID, atJoiner.remoteId);
-            Assert.False(atHost.done);
+            Assert.Equal(joiner.LocalPlayer.ID, atHost.remoteId);
         }
     }
 

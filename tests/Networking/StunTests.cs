@@ -47,6 +47,18 @@ namespace Tests
             socket.Close();
         }
 
+        [Fact]
+        public void HeaderDecodesTheBigEndianFieldsItEncodes()
+        {
+            byte[] id = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 };
+            StunMsgHeader read = new StunMsgHeader(0, 0, 0, new byte[12]);
+            read.decode(new StunMsgHeader(0x0001, 8, 0x2112a442, id).encode());
+            Assert.Equal(0x0001u, read.type);
+            Assert.Equal(8u, read.length);
+            Assert.Equal(0x2112a442u, read.magic);
+            Assert.Equal(id, read.ts_id);
+        }
+
         private static UdpClient Bind()
         {
             return new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
@@ -105,7 +117,8 @@ namespace Tests
             Assert.Null(socket);
             Assert.Null(remote);
             Assert.Equal(7, remoteId);
-            silent.Close(); // 'a' keeps its pending receive; closing it would fail that callback
+            silent.Close();
+            a.Close(); // its receive is still pending: the socket's end stops it quietly
         }
     }
 }

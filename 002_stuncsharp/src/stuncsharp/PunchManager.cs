@@ -83,7 +83,20 @@ namespace stuncsharp
         private void ReceiveCallback(IAsyncResult res)
         {
 
-            byte[] received = client.EndReceive(res, ref currentEndPoint);
+            byte[] received;
+            try
+            {
+                received = client.EndReceive(res, ref currentEndPoint);
+            }
+            catch (ObjectDisposedException)
+            {
+                return; // the socket was closed: nothing more to receive
+            }
+            catch (SocketException)
+            {
+                client.BeginReceive(ReceiveCallback, null); // a reset from an endpoint not open (yet): keep listening
+                return;
+            }
             string str = Encoding.ASCII.GetString(received);
             Console.WriteLine("receiving something: " + str);
             if ("pong".Equals(str))

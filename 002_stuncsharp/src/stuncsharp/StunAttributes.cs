@@ -39,8 +39,7 @@ namespace stuncsharp
         public byte[] encode()
         {
             uint h = 0;
-            type = type << 16;
-            h |= type;
+            h |= type << 16;
             h |= length;
             byte[] bytesHeader = BitConverter.GetBytes(h);
             byte[] bytesMagic = BitConverter.GetBytes(magic);
@@ -57,9 +56,9 @@ namespace stuncsharp
         /// <summary> Decode a byte array to the current data structure.</summary>
         public void decode(byte[] data)
         {
-            type = (uint)BitConverter.ToInt16(data, 0);
-            length = (uint)BitConverter.ToInt16(data, 2);
-            magic = (uint)BitConverter.ToInt32(data, 4);
+            type = (uint)(data[0] << 8 | data[1]);
+            length = (uint)(data[2] << 8 | data[3]);
+            magic = (uint)(data[4] << 24 | data[5] << 16 | data[6] << 8 | data[7]);
             Buffer.BlockCopy(data, 8, ts_id, 0, 12);
         }
     }

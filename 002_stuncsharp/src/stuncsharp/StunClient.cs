@@ -94,8 +94,9 @@ namespace stuncsharp
                             {
                                 RaiseEventOptions options = new RaiseEventOptions();
                                 options.TargetActors = new int[] { remotePlayerID };
-                                // Send STUN DISABLED TO THE OTHER PLAYER and do the rest when its answer comes back
+                                // Send STUN DISABLED TO THE OTHER PLAYER, which takes the relay without answering, and end the processing for it here
                                 client.OpRaiseEvent(STUN_INFO, STUN_DISABLED_INFO, true, options);
+                                punchDone(null, null, remotePlayerID);
                             }
                             else
                             {

@@ -50,6 +50,7 @@ namespace stuncsharp
             catch (Exception e)
             {
                 System.Diagnostics.Debug.WriteLine(e.Message);
+                this.client.Close();
             }
         }
 
@@ -60,7 +61,21 @@ namespace stuncsharp
         void receiveCallback(IAsyncResult res)
         {
             // buffer received
-            byte[] received = client.EndReceive(res, ref this.stunServer);
+            byte[] received;
+            try
+            {
+                received = client.EndReceive(res, ref this.stunServer);
+            }
+            catch (Exception e) // the socket was closed, or a reset came back from the server
+            {
+                System.Diagnostics.Debug.WriteLine(e.Message);
+                return;
+            }
+            if (received.Length < 32) // too short for a header and its address: not the server's answer, keep listening
+            {
+                client.BeginReceive(receiveCallback, null);
+                return;
+            }
 
             StunInfo info = StunUtils.processData(received);
             IPEndPoint local = (IPEndPoint)client.Client.LocalEndPoint;

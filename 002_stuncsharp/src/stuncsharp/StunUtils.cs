@@ -22,25 +22,25 @@ namespace stuncsharp
         }
 
         /// <summary> Return if type is STUN+ success answer.</summary>
-        public static bool isSuccessResponse(Byte msgType)
+        public static bool isSuccessResponse(UInt32 msgType)
         {
             return (msgType & 0x110) == 0x100;
         }
 
         /// <summary> Return if type is STUN+ error answer.</summary>
-        public static bool isErrorResponse(Byte msgType)
+        public static bool isErrorResponse(UInt32 msgType)
         {
             return (msgType & 0x110) == 0x110;
         }
 
         /// <summary> Return if type is STUN+ answer.</summary>
-        public static bool isResponse(Byte msgType)
+        public static bool isResponse(UInt32 msgType)
         {
             return (msgType & 0x100) == 0x100;
         }
 
         /// <summary> Return if type is STUN+ indication.</summary>
-        public static bool isIndication(Byte msgType)
+        public static bool isIndication(UInt32 msgType)
         {
             return (msgType & 0x110) == 0x010;
         }

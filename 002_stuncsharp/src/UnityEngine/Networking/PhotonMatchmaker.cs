@@ -142,6 +142,7 @@ namespace UnityEngine.Networking.Match
             client.OpLeaveLobby();
             client.Disconnect();
             client = null;
+            natServers.ForEach((NetworkServerSimple server) => server.Stop());
             loadUnetTransportLayer();
         }
 
@@ -167,7 +168,7 @@ namespace UnityEngine.Networking.Match
 
                         if (onMatchCreatedCallback != null)
                         {
-                            PhotonMatchInfo mInfo = createMatchInfo(false);
+                            PhotonMatchInfo mInfo = success ? createMatchInfo(false) : null;
 
                             onMatchCreatedCallback(success, response.DebugMessage, mInfo);
                             onMatchCreatedCallback = null;
@@ -178,6 +179,12 @@ namespace UnityEngine.Networking.Match
                 case (byte)OperationCode.JoinGame:
                     {
                         Logger.logDebug("Operation {0}. Join Game.", response.OperationCode);
+
+                        if (!success && onJoinedMatchCallback != null)
+                        {
+                            onJoinedMatchCallback(false, response.DebugMessage, null);
+                            onJoinedMatchCallback = null;
+                        }
 
                         break;
                     }
@@ -224,7 +231,7 @@ namespace UnityEngine.Networking.Match
                     Hashtable roomProperties = client.CurrentRoom.CustomProperties;
                     object originalMaster = -1;
                     roomProperties.TryGetValue(RoomKeys.ORIGINAL_MASTER, out originalMaster);
-                    if (leftId == (int)originalMaster)
+                    if (originalMaster != null && leftId == (int)originalMaster)
                     {
                         Logger.logDebug("Master client is leaving, so also leaving");
                         manager.StopHost();
@@ -333,15 +340,27 @@ namespace UnityEngine.Networking.Match
             Debug.Log("PhotonMatchmaker :: JoinMatch");
 
             if (!client.ready)
+            {
+                if (callback != null)
+                    callback(false, "Not connected and/or ready to Photon.", null);
                 return null;
+            }
 
             RoomInfo room = findRoomByNetId(netId);
 
             if (room == null)
+            {
+                if (callback != null)
+                    callback(false, "No listed match has the given NetworkID.", null);
 				return null;
+            }
 
             if (!room.IsOpen)
+            {
+                if (callback != null)
+                    callback(false, "The match is closed.", null);
                 return null;
+            }
 
             client.OpJoinRoom(room.Name, null);
             onJoinedMatchCallback = callback;
@@ -461,6 +480,11 @@ namespace UnityEngine.Networking.Match
                 else if ((long)client.LocalPlayer.ID == (long)dropNodeId)
                 {
                     client.OpLeaveRoom();
+                }
+                else
+                {
+                    success = false;
+                    extendedInfo = "Only the host's own node can be dropped: Photon has no way to drop another player.";
                 }
             }
 

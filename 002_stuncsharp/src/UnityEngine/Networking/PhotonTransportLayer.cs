@@ -151,7 +151,6 @@ namespace UnityEngine.Networking
       testStartCondition ();
       // find the server
       PhotonConnection server = GetServerData();
-      waitingForServerAck = true;
       error = 0;
 
       RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
@@ -164,6 +163,7 @@ namespace UnityEngine.Networking
         return -1;
       }
       
+      waitingForServerAck = true;
       Logger.logDebug("Server ID: {0}", serverPlayerId);
       raiseEventOptions.TargetActors = new int[]{serverPlayerId};
       object content= new byte[]{};
@@ -302,6 +302,11 @@ namespace UnityEngine.Networking
             newMessage.remotePlayerId = server.remotePlayerId;
             newMessage.conn = connections.ContainsKey(playerId) ? connections[playerId] : server;
             newMessage.host = newMessage.conn.host;
+            if (newMessage.host == null)
+            {
+              // no connection to the server was made from here: nothing to disconnect
+              return;
+            }
           }
           else
           {
@@ -356,11 +361,11 @@ namespace UnityEngine.Networking
     public override bool RemoveHost(int hostId)
     {
       // if we're removing the "server" host
-      if (client.LocalPlayer.ID == serverHostId)
+      if (hostId == serverHostId && client.CurrentRoom != null)
       {
-        // remove the server player ID from roomprops
+        // remove the server player ID from roomprops (a null value removes it for the whole room)
         Hashtable roomProps = client.CurrentRoom.CustomProperties;
-        roomProps.Remove("serverPlayerId");
+        roomProps["serverPlayerId"] = null;
         client.CurrentRoom.SetCustomProperties(roomProps, null, null);
         Debug.Log("removed server player ID");
       }
