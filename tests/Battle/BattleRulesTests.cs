@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -174,9 +173,7 @@ namespace Tests
         // A hot-seat battle as the start builds it, at its first turn.
         static BattleManager HotSeat()
         {
-            GameScenes.Register(new GameScenes.Modes { MonoPlayer = true });
-            SceneManager.LoadScene(0);
-            EngineHost.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1, 5f);
+            FlowTests.Start(new GameScenes.Modes { MonoPlayer = true });
             GameManager.user = Player.GetDummiePlayer("one", "ONE");
             GameManager.LoadingScene(3);
             Assert.True(EngineHost.RunUntil(() => BattleManager.Instance != null && BattleManager.Instance.battleState == BattleState.OnBattle

@@ -41,7 +41,7 @@ namespace Tests
 
         static string TextOf(string name) => GameScenes.Find(name).GetComponent<Text>().text;
 
-        static void Start(GameScenes.Modes modes = null)
+        internal static void Start(GameScenes.Modes modes = null)
         {
             EngineHost.Reset();
             AiBehaviour.lastAIBehaviour = false;

@@ -13,14 +13,23 @@ namespace Tests
             public string text;
         }
 
+        // Two bare clients in one room: the first made it, the second joined it.
+        void RoomOfTwo(string name, out PhotonClient first, out PhotonClient second)
+        {
+            PhotonClient maker = BareClient(), joiner = BareClient();
+            maker.OpCreateRoom(name, new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
+            Assert.True(Run(() => maker.CurrentRoom != null, 10, maker, joiner));
+            joiner.OpJoinRoom(name);
+            Assert.True(Run(() => joiner.CurrentRoom != null, 10, maker, joiner));
+            first = maker;
+            second = joiner;
+        }
+
         [Fact]
         public void HostAndClientExchangeMessagesAndHostLeavingDisconnectsTheClient()
         {
-            PhotonClient hostPhoton = BareClient(), clientPhoton = BareClient();
-            hostPhoton.OpCreateRoom("transport", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
-            Assert.True(Run(() => hostPhoton.CurrentRoom != null, 10, hostPhoton, clientPhoton));
-            clientPhoton.OpJoinRoom("transport");
-            Assert.True(Run(() => clientPhoton.CurrentRoom != null, 10, hostPhoton, clientPhoton));
+            PhotonClient hostPhoton, clientPhoton;
+            RoomOfTwo("transport", out hostPhoton, out clientPhoton);
 
             NetworkServerSimple host = new NetworkServerSimple { transportLayer = new PhotonTransportLayer(hostPhoton) };
             Assert.True(host.Listen(7777, null));
@@ -55,12 +64,9 @@ namespace Tests
         [Fact]
         public void ConnectWithoutARegisteredServerFails()
         {
-            PhotonClient clientPhoton = BareClient(), stoppedPhoton = BareClient();
-            clientPhoton.OpCreateRoom("empty", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
-            Assert.True(Run(() => clientPhoton.CurrentRoom != null, 10, clientPhoton));
+            PhotonClient clientPhoton, stoppedPhoton;
+            RoomOfTwo("empty", out clientPhoton, out stoppedPhoton);
             // a server that stopped is no longer registered in the room
-            stoppedPhoton.OpJoinRoom("empty");
-            Assert.True(Run(() => stoppedPhoton.CurrentRoom != null, 10, clientPhoton, stoppedPhoton));
             NetworkServerSimple stopped = new NetworkServerSimple { transportLayer = new PhotonTransportLayer(stoppedPhoton) };
             Assert.True(stopped.Listen(7777, null));
             Assert.True(Run(() => clientPhoton.CurrentRoom.CustomProperties.ContainsKey("serverPlayerId"), 10, clientPhoton, stoppedPhoton));
@@ -81,11 +87,8 @@ namespace Tests
         [Fact]
         public void ServerLeavingBeforeAnyConnectLeavesNothingToReceive()
         {
-            PhotonClient hostPhoton = BareClient(), clientPhoton = BareClient();
-            hostPhoton.OpCreateRoom("early", new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
-            Assert.True(Run(() => hostPhoton.CurrentRoom != null, 10, hostPhoton, clientPhoton));
-            clientPhoton.OpJoinRoom("early");
-            Assert.True(Run(() => clientPhoton.CurrentRoom != null, 10, hostPhoton, clientPhoton));
+            PhotonClient hostPhoton, clientPhoton;
+            RoomOfTwo("early", out hostPhoton, out clientPhoton);
             Assert.True(new NetworkServerSimple { transportLayer = new PhotonTransportLayer(hostPhoton) }.Listen(7777, null));
             PhotonTransportLayer layer = new PhotonTransportLayer(clientPhoton);
             int clientHost = layer.AddHost(null);
