@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J10 and J11 through ConnectionController and AiManager on the PlayFab stand-in's store in a fresh folder.
+    // ConnectionController and AiManager on the PlayFab stand-in's store in a fresh folder.
     public class BackendTests : IDisposable
     {
         readonly List<string> folders = new List<string>();

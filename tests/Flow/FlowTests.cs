@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_LoginRegistersLogsInAgainAndLogsOut()
+        public void LoginRegistersLogsInAgainAndLogsOut()
         {
             Start();
             Assert.True(GameScenes.Type("UsernameInput", "a b"));
@@ -90,7 +90,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_TeamCardPutsAnotherHeroInItsSlotAndSaves()
+        public void TeamCardPutsAnotherHeroInItsSlotAndSaves()
         {
             Login("hubby");
             Assert.Equal("0/2", GameObject.Find("TeamCard1").transform.Find("Cards").GetComponent<Text>().text);
@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_SearchCancelsThenTimesOutIntoAnAiMatchAndSpectates()
+        public void SearchCancelsThenTimesOutIntoAnAiMatchAndSpectates()
         {
             // No Photon server answers on this port: the search finds nobody.
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -151,7 +151,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_BattleAgainstTheAiWalksRestsThenWalkedTurnsPassByTimerAndByAutoBattleToGameOverAndHome()
+        public void BattleAgainstTheAiWalksRestsThenWalkedTurnsPassByTimerAndByAutoBattleToGameOverAndHome()
         {
             Login("fighter", new GameScenes.Modes { IABehaviour = true });
             Assert.True(GameScenes.Press("PlayButton"));
@@ -201,7 +201,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_AButtonLocksItsGroupForItsTimer()
+        public void AButtonLocksItsGroupForItsTimer()
         {
             Login("locker");
             Button play = GameObject.Find("PlayButton").GetComponent<Button>();

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J18: PhotonMatchmaker against the loopback Photon server.
+    // PhotonMatchmaker against the loopback Photon server.
     public class MatchmakerTests : UnetTestBase
     {
         private static MatchInfo Create(PhotonMatchmaker mm, string name, long level)

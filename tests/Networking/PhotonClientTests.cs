@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J17: PhotonClient to the local Photon server stand-in from the config, and the name-server path (regions, best ping, region master).
+    // PhotonClient to the local Photon server stand-in from the config, and the name-server path (regions, best ping, region master).
     public class PhotonClientTests : IDisposable
     {
         private readonly List<StubServer.PhotonServer> servers = new List<StubServer.PhotonServer>();

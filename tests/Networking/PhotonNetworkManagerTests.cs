@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J20: PhotonNetworkManager hosts when its match is created and starts a relay client when it joins one.
+    // PhotonNetworkManager hosts when its match is created and starts a relay client when it joins one.
     // The transport is one per process, so the other side is a bare Photon client.
     public class PhotonNetworkManagerTests : UnetTestBase
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J19: UNet traffic carried by PhotonTransportLayer between two Photon clients in one room.
+    // UNet traffic carried by PhotonTransportLayer between two Photon clients in one room.
     public class PhotonTransportTests : UnetTestBase
     {
         public class Note : MessageBase

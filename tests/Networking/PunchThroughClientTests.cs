@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J20 punch path: a match joined with a punched address makes PhotonNetworkManager connect a UDP client from the
+    // The punch path: a match joined with a punched address makes PhotonNetworkManager connect a UDP client from the
     // punched local port to the host's NATServer, which hands the connection to the game's NetworkServer.
     public class PunchThroughClientTests : UnetTestBase
     {

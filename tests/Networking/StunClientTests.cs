@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J16 relay setting: the negotiation between two StunClients on two Photon clients in one room of the loopback Photon server.
+    // The relay setting: the negotiation between two StunClients on two Photon clients in one room of the loopback Photon server.
     public class StunClientTests : IDisposable
     {
         private class Outcome
@@ -88,7 +88,7 @@ namespace Tests
         }
     }
 
-    // J16 end to end: a host PhotonMatchmaker (StunAPI in punch mode) negotiates with a joining client's StunClient,
+    // End to end: a host PhotonMatchmaker (StunAPI in punch mode) negotiates with a joining client's StunClient,
     // ends in its receiveChannel and offers the punched port (CONN_PUNCH) from the NATServer it starts there.
     public class PunchNegotiationTests : UnetTestBase
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J14 and J15: STUN binding against the loopback STUN stand-in, and PunchManager ping/pong between loopback sockets.
+    // STUN binding against the loopback STUN stand-in, and PunchManager ping/pong between loopback sockets.
     public class StunTests : IDisposable
     {
         private readonly StubServer.StunServer stunServer = new StubServer.StunServer();

@@ -96,7 +96,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_RelayMatchPlaysToGameOverOnBothSides()
+        public void RelayMatchPlaysToGameOverOnBothSides()
         {
             (Game host, Game client) = Meet("RELAY");
             Assert.True(client.Has("relay:True"));
@@ -112,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_PunchConnectsOverThePunchedPort()
+        public void PunchConnectsOverThePunchedPort()
         {
             (Game host, Game client) = Meet("PUNCH_RELAY", 1);
             Assert.True(host.Has("NATServer created. Listening on port"));
@@ -120,7 +120,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_VanishedOpponentEndsTheMatchAndIsCounted()
+        public void VanishedOpponentEndsTheMatchAndIsCounted()
         {
             (Game host, Game client) = Meet("RELAY");
             Assert.True(host.WaitFor("Character [1]", 20)); // the first turn handed over
