@@ -37,16 +37,16 @@ namespace ExpressionParse
         /// </summary>
         public OperationSum(params IValue[] aValues)
         {
-            List<IValue> l = new List<IValue>(aValues.Length);
+            List<IValue> flattened = new List<IValue>(aValues.Length);
             foreach (IValue v in aValues)
             {
                 OperationSum sum = v as OperationSum;
                 if (sum == null)
-                    l.Add(v);
+                    flattened.Add(v);
                 else
-                    l.AddRange(sum.m_Values);
+                    flattened.AddRange(sum.m_Values);
             }
-            m_Values = l.ToArray();
+            m_Values = flattened.ToArray();
         }
         public double Value
         {

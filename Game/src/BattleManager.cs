@@ -148,14 +148,12 @@ public class BattleManager : MonoBehaviour {
         List<CharacterBehaviour> queue = new List<CharacterBehaviour>();
 
         for (int i = 0; i < playerOne.characters.Count; ++i) {
-            CharacterBehaviour one = playerOne.characters[i];
-            queue.Add(one);
+            queue.Add(playerOne.characters[i]);
         }
 
         if (playerTwo != null && playerTwo.user != null) {
             for (int i = 0; i < playerTwo.characters.Count; ++i) {
-                CharacterBehaviour one = playerTwo.characters[i];
-                queue.Add(one);
+                queue.Add(playerTwo.characters[i]);
             }
         }
 
@@ -302,7 +300,7 @@ public class BattleManager : MonoBehaviour {
 		if (index < 0 || index >= characterQueue.Count)
 			return;
 
-        CharacterBehaviour c = characterQueue[index] as CharacterBehaviour ;
+        CharacterBehaviour c = characterQueue[index];
 
         CharacterBehaviour.RegisterSkillsTurnCount(c);
 
@@ -354,20 +352,20 @@ public class BattleManager : MonoBehaviour {
 	}
 
 	public bool CheckEndGame() {
-        int repOne = GetCharacterCount(playerOne.characters);
-        int repTwo = GetCharacterCount(playerTwo.characters);
+        int aliveOne = GetCharacterCount(playerOne.characters);
+        int aliveTwo = GetCharacterCount(playerTwo.characters);
 
-        if (repOne == 0 && repTwo == 0) {
+        if (aliveOne == 0 && aliveTwo == 0) {
 			BattleEnd (0, 0);
             return true;
-		} else if (repOne == 0) {
+		} else if (aliveOne == 0) {
 			if (playerOne.user.id == GetLocalPlayer ().user.id)
 				BattleEnd (2, 0);
 			else
 				BattleEnd (1, 0);
 
             return true;
-		} else if (repTwo == 0) {
+		} else if (aliveTwo == 0) {
 			if (playerTwo.user.id == GetLocalPlayer().user.id) 
 				BattleEnd (2, 0);
 			else
@@ -380,13 +378,13 @@ public class BattleManager : MonoBehaviour {
 
     int GetCharacterCount(List<CharacterBehaviour> list)
     {
-        int rep = 0;
+        int alive = 0;
         foreach (CharacterBehaviour character in list)
         {
             if (character.state != CharacterState.Dead)
-                rep++;
+                alive++;
         }
-        return rep;
+        return alive;
     }
 
     public void BattleEnd(int state, int reason) {

@@ -748,9 +748,8 @@ public class CharacterBehaviour : HexagonTableContent
     private static List<ActionPackage> ConstructActionPackage(CharacterBehaviour caster, CharacterActions action, List<HexagonTablePart> partsEffect)
     {
         List<HexagonTablePart> partsTarget = new List<HexagonTablePart>(partsEffect);
-        List<ActionPackage> result = new List<ActionPackage>();
-        result.Add(new ActionPackage() { targets = new List<HexagonTablePart>(partsTarget), effects = new List<ActionEffect>() });
-        List<ActionPackage> packages = result;
+        List<ActionPackage> packages = new List<ActionPackage>();
+        packages.Add(new ActionPackage() { targets = new List<HexagonTablePart>(partsTarget), effects = new List<ActionEffect>() });
 
         for (int i = 0; i < action.effects.Count; i++)
         {
@@ -773,8 +772,7 @@ public class CharacterBehaviour : HexagonTableContent
                         //PUSH EFFECT FOR ALL TARGETS
                         for (int k = i + 1; k < action.effects.Count; k++)
                         {
-                            ActionEffect e = action.effects[k];
-                            if (e.effect == ActionType.End)
+                            if (action.effects[k].effect == ActionType.End)
                             {
                                 indexFinisher = k;
                                 break;
@@ -1373,8 +1371,7 @@ public class CharacterBehaviour : HexagonTableContent
 
     public static void CleanLocalSpell(CharacterBehaviour caster, TurnEffect effect)
     {
-        List<string> indexs = effect.indexs;
-        foreach (string index in indexs)
+        foreach (string index in effect.indexs)
         {
             int partIndex = int.Parse(index);
             HexagonTablePart part = HexagonTableManager.Instance.GetPart(partIndex);
@@ -1728,7 +1725,7 @@ public class CharacterBehaviour : HexagonTableContent
         {
             target.contentType = TableContentType.Sneak;
             target.anim.gameObject.SetActive(false);
-            GameObject sneakFx = (GameObject)Instantiate(GameManager.Instance.content.contents[9]);
+            GameObject sneakFx = Instantiate(GameManager.Instance.content.contents[9]);
 
             if (target.sneakContent != null)
             {

@@ -587,11 +587,11 @@ public class ConnectionController
             callback();
     }
 
-    private static IEnumerator InvokeDelay(float t, Action a)
+    private static IEnumerator InvokeDelay(float time, Action callback)
     {
-        yield return new WaitForSeconds(t);
-        if (a != null)
-            a();
+        yield return new WaitForSeconds(time);
+        if (callback != null)
+            callback();
 
         Debug.Log("Call Invoke");
     }

@@ -1,5 +1,5 @@
 /*
- * Damage kind of a skill. Physical must stay 0: GameDataUtils tests (int)effectType == 0.
+ * Damage kind of a skill.
  */
 public enum EffectType
 {

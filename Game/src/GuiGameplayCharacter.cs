@@ -168,10 +168,7 @@ public class GuiGameplayCharacter : MonoBehaviour
 
     public void SetGuiHealth(int valor, int total)
     {
-        float fValor = 0;
-        fValor = ((float)valor / (float)total);
-
-        lifeBar.fillAmount = fValor;
+        lifeBar.fillAmount = ((float)valor / (float)total);
     }
 
     public void SetAnimatorSelect(bool state)

@@ -247,8 +247,7 @@ public class GuiGameplayManager : MonoBehaviour
             {
                 if (character.gui != null)
                 {
-                    var temp = character.gui;
-                    temp.SetCharacter(playerC, character.userId, true);
+                    character.gui.SetCharacter(playerC, character.userId, true);
                     character.gui = null;
                 }
             }
@@ -268,10 +267,10 @@ public class GuiGameplayManager : MonoBehaviour
 
         // Only the current character's slot plays the select animation, and only while it is
         // alive.
-        var c1 = BattleManager.Instance.GetCurrentCharacter();
-        if (c1.gui != null)
+        var currentCharacter = BattleManager.Instance.GetCurrentCharacter();
+        if (currentCharacter.gui != null)
         {
-            c1.gui.SetAnimatorSelect(c1.state == CharacterState.Dead ? false : true);
+            currentCharacter.gui.SetAnimatorSelect(currentCharacter.state == CharacterState.Dead ? false : true);
         }
         // Effects are refreshed after every slot has its character, because CleanEffects at the
         // start wiped them.
@@ -340,7 +339,7 @@ public class GuiGameplayManager : MonoBehaviour
                     SetActionListState(actionList, GuiActionState.Normalized, current, GuiActionState.Selected);
                     current.hasFoccus = true;
                     HexagonTableManager.Instance.SetTableBehaviour(current);
-                    SoundController.CallSound(0, 101);
+                    SoundController.CallSound(SoundController.soundUi, 101);
                 }
                 break;
             case 1: //Exit
@@ -348,7 +347,7 @@ public class GuiGameplayManager : MonoBehaviour
                 {
                     SetActionListState(actionList, GuiActionState.Normalized);
                     HexagonTableManager.Instance.SetBasicBehaviour(current.character);
-                    SoundController.CallSound(0, 103);
+                    SoundController.CallSound(SoundController.soundUi, 103);
                 }
                 else if (current.hasFoccus && !current.hasSelect)
                 {
@@ -370,7 +369,7 @@ public class GuiGameplayManager : MonoBehaviour
                         {
                             current.SetState(GuiActionState.Normalized);
                             HexagonTableManager.Instance.SetBasicBehaviour(BattleManager.Instance.GetCurrentCharacter());
-                            SoundController.CallSound(0, 103);
+                            SoundController.CallSound(SoundController.soundUi, 103);
                         }
                     }
                 }
@@ -441,18 +440,18 @@ public class GuiGameplayManager : MonoBehaviour
     /// </summary>
     public void SendValueEffect(HexagonTablePart target, int value, EffectType type, int state)
     {
-        GUIGameplayValueEffect taV = GetValueEffect();
-        var rect = taV.GetComponent<RectTransform>();
+        GUIGameplayValueEffect effect = GetValueEffect();
+        var rect = effect.GetComponent<RectTransform>();
         rect.position = Camera.main.WorldToScreenPoint(target.transform.position);
-        taV.SetValueEffect(value, type, state, valueEffectColorPallet);
+        effect.SetValueEffect(value, type, state, valueEffectColorPallet);
     }
 
     public void SendValueEffect(HexagonTablePart target, string value, EffectType type, int state)
     {
-        GUIGameplayValueEffect taV = GetValueEffect();
-        var rect = taV.GetComponent<RectTransform>();
+        GUIGameplayValueEffect effect = GetValueEffect();
+        var rect = effect.GetComponent<RectTransform>();
         rect.position = Camera.main.WorldToScreenPoint(target.transform.position);
-        taV.SetValueEffect(value, type, state, valueEffectColorPallet);
+        effect.SetValueEffect(value, type, state, valueEffectColorPallet);
     }
 
     /// <summary>
@@ -466,9 +465,9 @@ public class GuiGameplayManager : MonoBehaviour
             if (!v.gameObject.activeSelf)
                 return v;
         }
-        GUIGameplayValueEffect newG = Instantiate(valueEffect, transform);
-        valueEffectPool.Add(newG);
-        return newG;
+        GUIGameplayValueEffect newEffect = Instantiate(valueEffect, transform);
+        valueEffectPool.Add(newEffect);
+        return newEffect;
     }
 
     #region TimerView

@@ -80,9 +80,7 @@ public class GuiLoginManager : MonoBehaviour {
 
 	public void CheckLogin(){
 
-		bool check = HasUsername (loginUsername.text);
-
-		loginConnect.interactable = check;
+		loginConnect.interactable = HasUsername (loginUsername.text);
 	}
 
 	public void RequestLogin(){

@@ -2,14 +2,14 @@ using UnityEngine;
 
 public class HexagoTableCollider : MonoBehaviour
 {
-    GameObject o;
+    GameObject target;
 
     string function = "SetAction";
     string targetName = "Hexagon";
 
     void Start()
     {
-        o = GetTarget();
+        target = GetTarget();
     }
 
     void OnMouseEnter()
@@ -33,12 +33,12 @@ public class HexagoTableCollider : MonoBehaviour
 
     public void SendInputMessage(int msg)
     {
-        if(o == null)
+        if(target == null)
         {
             return;
         }
 
-        o.SendMessage(function, msg, SendMessageOptions.DontRequireReceiver);
+        target.SendMessage(function, msg, SendMessageOptions.DontRequireReceiver);
     }
 
     GameObject GetTarget()

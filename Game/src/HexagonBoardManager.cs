@@ -416,9 +416,7 @@ public class HexagonTablePart : MonoBehaviour
 
     public void SetBasicBehaviour(int value, bool updateView = true)
     {
-        var condition = value >= 0 && value <= 4;
-
-        if(condition)
+        if(value >= 0 && value <= 4)
         {
             basicBehaviour = value;
 
@@ -431,9 +429,7 @@ public class HexagonTablePart : MonoBehaviour
 
     public void SetSkillBehaviour(int value, bool updateView = true)
     {
-        var condition = value >= 0 && value <= 4;
-
-        if (condition)
+        if (value >= 0 && value <= 4)
         {
             skillBehaviour = value;
 

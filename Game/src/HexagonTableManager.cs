@@ -324,16 +324,16 @@ public class HexagonTableManager : MonoBehaviour {
 
                 while (referenceParts.Count < lenght) {
                     float minim = 999999;
-                    int dad = 0;
+                    int nearest = 0;
                     for (int i2 = 0; i2 < outlineList.Count; i2++) {
                         float dist = (center.transform.position - outlineList[i2].transform.position).magnitude;
                         if (dist < minim) {
                             minim = dist;
-                            dad = i2;
+                            nearest = i2;
                         }
                     }
-                    referenceParts.Add(outlineList[dad]);
-                    outlineList.RemoveAt(dad);
+                    referenceParts.Add(outlineList[nearest]);
+                    outlineList.RemoveAt(nearest);
                 }
                 break;
             }
@@ -536,7 +536,7 @@ public class HexagonTableManager : MonoBehaviour {
                         }
                         part.SetBasicBehaviour(4, true);
 
-                        SoundController.CallSound(0, 101);
+                        SoundController.CallSound(SoundController.soundUi, 101);
                         break;
                     case 2: //Volta para vermelho como basico caso clique em um que ele ja esteja selecionado
                         //Agora precisamos verificar se o 'target' é do dono atual
@@ -599,7 +599,7 @@ public class HexagonTableManager : MonoBehaviour {
                             }
                         }
 
-                        SoundController.CallSound(0, (behaviourTarget ? 101 : 103));
+                        SoundController.CallSound(SoundController.soundUi, (behaviourTarget ? 101 : 103));
 
                         break;
                     case 3: //Seta a area de caminho em semi-transparente irritante para o player ver por onde ira andar (Os 2 anteriores), se caso confirmado
@@ -615,7 +615,7 @@ public class HexagonTableManager : MonoBehaviour {
                         CleanTableBehaviour();
                         behaviourTarget = null;
 
-                        SoundController.CallSound(0, 102);
+                        SoundController.CallSound(SoundController.soundUi, 102);
                         break;
                     case 4: //Caso comece o comportamento dos 4 box da volta()
                         GuiGameplayManager.Instance.CleanActions(); //Com camera lokada não da para death up...
@@ -639,7 +639,7 @@ public class HexagonTableManager : MonoBehaviour {
                             ));
                         }
                         CleanTableBehaviour();
-                        SoundController.CallSound(0, 102);
+                        SoundController.CallSound(SoundController.soundUi, 102);
                         break;
                 }
             }
@@ -671,7 +671,7 @@ public class HexagonTableManager : MonoBehaviour {
                     case 2: //Quando ele clica na casa (Primeiro clique ele calcula o lenght)
                         if (action == 3) {
                             if (part.reference.action.config.lenght <= 0 && part.skillBehaviour != 2) {
-                                SoundController.CallSound(0, 105);
+                                SoundController.CallSound(SoundController.soundUi, 105);
                                 break;
                             }
                             //Confirma a posição por cima da da lenghtPart para que no segundo toque automaticamente recalcule os dates
@@ -682,14 +682,14 @@ public class HexagonTableManager : MonoBehaviour {
                                     lenghtParts[i].SetSkillBehaviour(3, true);
                                 }
 
-                                SoundController.CallSound(0, 101);
+                                SoundController.CallSound(SoundController.soundUi, 101);
 
                                 //Esse action tem Knockback para ser realizado
                                 CalculateKnockbackEffect(part, lenghtParts);
                                 break;
                             }
 
-                            SoundController.CallSound(0, 105);
+                            SoundController.CallSound(SoundController.soundUi, 105);
                         }
                         break;
                     case 3: //Esse estado é devido a parte de cima dos 3 stados que ele da skip antes de chegar na area
@@ -704,11 +704,11 @@ public class HexagonTableManager : MonoBehaviour {
                         break;
                 }
             } else if (action == 3) {
-                SoundController.CallSound(0, 105);
+                SoundController.CallSound(SoundController.soundUi, 105);
             }
 
         } else if (action == 3) {
-            SoundController.CallSound(0, 105);
+            SoundController.CallSound(SoundController.soundUi, 105);
         }
     }
 
@@ -784,7 +784,7 @@ public class HexagonTableManager : MonoBehaviour {
     //Seta a direção do vetor no primatildo (Está na skills que movem o personagem para algum outro lugar)
     private void SetKnockbackDirection(HexagonTablePart target, HexagonTablePart origin, int force) {
         HexagonTablePart current = target;
-        Vector3 oc = origin.transform.position;
+        Vector3 originPosition = origin.transform.position;
         float dist = 0;
 
         for (; force > 0; force--) {
@@ -795,7 +795,7 @@ public class HexagonTableManager : MonoBehaviour {
                 if (p.content != null) {
                     continue;
                 }
-                dist = (p.transform.position - oc).magnitude;
+                dist = (p.transform.position - originPosition).magnitude;
                 if (dist > value) {
                     furtherPart = p;
                     value = dist;
@@ -840,7 +840,7 @@ public class HexagonTableManager : MonoBehaviour {
         CleanTableBehaviour();
         confirmedSkillPart = null;
 
-        SoundController.CallSound(0, 102);
+        SoundController.CallSound(SoundController.soundUi, 102);
     }
     #endregion
 
@@ -1053,7 +1053,7 @@ public class HexagonTableManager : MonoBehaviour {
         //Algoritmo de dist
         while (true) {
             float dist = 9999;
-            HexagonTablePart dad = null;
+            HexagonTablePart nearest = null;
 
             foreach (HexagonTablePart p in parts[parts.Count - 1].sideParts) {
                 if (p.id != endPoint.id) {
@@ -1069,17 +1069,17 @@ public class HexagonTableManager : MonoBehaviour {
                 float ndis = (p.transform.position - endPoint.transform.position).magnitude;
                 if (ndis < dist) {
                     dist = ndis;
-                    dad = p;
+                    nearest = p;
                 }
             }
 
-            if (dad == null) {
+            if (nearest == null) {
                 break; //Não conseguiu concluir, sai show
             }
 
-            parts.Add(dad);
+            parts.Add(nearest);
 
-            if (dad.id == endPoint.id) {
+            if (nearest.id == endPoint.id) {
                 break; //Ok, chegou no ponto final (Men tem de ir pra la)
             }
         }

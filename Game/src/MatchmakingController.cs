@@ -292,7 +292,7 @@ public class MatchmakingController : MonoBehaviour
             }
         }
 
-        foreach (var parameter in (Dictionary<byte, object>)obj.Parameters)
+        foreach (var parameter in obj.Parameters)
         {
             LogManager.PrintLog("DICTIONARY! " + parameter.Key + " | " + parameter.Value);
         }
@@ -429,9 +429,7 @@ public class MatchmakingController : MonoBehaviour
             currentMatchInfo = info;
             manager.OnMatchJoined(success, extendedInfo, info);
             Utility.SetAccessTokenForNetwork(info.networkId, info.accessToken);
-            var client = manager.client;
-
-            client.RegisterHandler(MsgType.Connect, OnConnectedAsClient);
+            manager.client.RegisterHandler(MsgType.Connect, OnConnectedAsClient);
             LogManager.PrintLog($"MatchInfo. IP Address: {info.address} | Port: {info.port} | UseRelay: {info.usingRelay}");
         }
         else
@@ -543,8 +541,7 @@ public class MatchmakingController : MonoBehaviour
         // we have to set up the inthegame messages here because it was causing issues when updating network message handlers in gui-scene.
         if (isClient)
         {
-            var client = GetNetworkManager().client;
-            client.RegisterHandler(NETWORKING_MESSAGES.INTHEGAME_NOTIFICATION, HandleInGameMessage);
+            GetNetworkManager().client.RegisterHandler(NETWORKING_MESSAGES.INTHEGAME_NOTIFICATION, HandleInGameMessage);
         }
         else
         {

@@ -17,28 +17,28 @@ public class MathUtil {
 
 	public static List<List<T>> GetCombination<T>(List<T> keys, bool filter = true){
 
-		List<List<int>> valor = new List<List<int>>();
+		List<List<int>> combinations = new List<List<int>>();
 
-		GetCombinationIndex (keys.Count, ref valor, new List<int>());
+		GetCombinationIndex (keys.Count, ref combinations, new List<int>());
 
 		if (filter) {
-			FilterCombination (ref valor);
+			FilterCombination (ref combinations);
 		}
 
-		return CompileCombination (valor, keys);
+		return CompileCombination (combinations, keys);
 	}
 
-	static void GetCombinationIndex(int keysCount, ref List<List<int>> valor, List<int> current, int countIndex = 0){
+	static void GetCombinationIndex(int keysCount, ref List<List<int>> combinations, List<int> current, int countIndex = 0){
 
 		if (countIndex > keysCount-1) {
-			valor.Add (current);
+			combinations.Add (current);
 		} else {
 			for (int i = 0; i < keysCount; i++)
-				GetCombinationIndex(keysCount, ref valor, new List<int>(current){i}, countIndex+1);
+				GetCombinationIndex(keysCount, ref combinations, new List<int>(current){i}, countIndex+1);
 		}
 	}
 
-	static List<List<T>> CompileCombination<T>(List<List<int>> index, List<T> BaseValor){
+	static List<List<T>> CompileCombination<T>(List<List<int>> index, List<T> keys){
 		List<List<T>> returnList = new List<List<T>>();
 
 		foreach (List<int> ints in index) {
@@ -49,7 +49,7 @@ public class MathUtil {
 			List<T> aux = new List<T>();
 
 			foreach (int b in ints) {
-				aux.Add (BaseValor [b]);
+				aux.Add (keys [b]);
 			}
 
 			returnList.Add (aux);

@@ -32,9 +32,9 @@ public class PlayerController : MonoBehaviour
             behaviour.asyncBehaviour = 0;
             CharacterBehaviour.SetState (behaviour, CharacterState.Waiting);
 
-            foreach (int a in playerCharacter.enablesSkills)
+            foreach (int skillId in playerCharacter.enablesSkills)
             {
-                Skills skill = GameManager.Instance.data.GetSkill (a);
+                Skills skill = GameManager.Instance.data.GetSkill (skillId);
                 CharacterActions ac = GetActionFromSkill (skill);
 
                 if (skill.type == SkillType.Active)
@@ -66,9 +66,7 @@ public class PlayerController : MonoBehaviour
                 }
             }
 
-            List<CharacterActions> basicsActions = GetBasicActions (behaviour);
-
-            foreach (CharacterActions basic in basicsActions)
+            foreach (CharacterActions basic in GetBasicActions (behaviour))
             {
                 behaviour.basicActions.Add (basic);
             }

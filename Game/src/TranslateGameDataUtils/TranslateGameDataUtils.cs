@@ -229,7 +229,7 @@ namespace TranslateGameDataUtils
                                         // indexs[0] 1.5 gives 15.
                                         strs[j] = ((int)
                                                    (
-                                                        ((int)skill.effectType == 0 ? caster.status.attack : caster.status.power) * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture)
+                                                        (skill.effectType == EffectType.Physical ? caster.status.attack : caster.status.power) * float.Parse(effect.indexs[0], CultureInfo.InvariantCulture)
                                                    )
                                                   ).ToString();
                                         break;
