@@ -46,7 +46,7 @@ namespace stuncsharp
         private DateTime startPunch;
 
         /// <summary>Time before switching to the public EndPoint of the remote player</summary>
-        private const int totalPunchTime = 5;
+        private const int internalPunchTime = 5;
 
         /// <summary>Time after which the punching is considered as failed.</summary>
         private const int totalPunchTimeRemote = 15;
@@ -124,7 +124,7 @@ namespace stuncsharp
         {
             if (!punching)
                 return;
-            if ((DateTime.Now - startPunch).TotalSeconds > totalPunchTime)
+            if ((DateTime.Now - startPunch).TotalSeconds > internalPunchTime)
             {
                 currentEndPoint = remoteExternal;
             }

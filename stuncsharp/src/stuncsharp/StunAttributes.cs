@@ -38,10 +38,10 @@ namespace stuncsharp
         /// <summary> Encode this data structure on 20 octets.</summary>
         public byte[] encode()
         {
-            uint h = 0;
-            h |= type << 16;
-            h |= length;
-            byte[] bytesHeader = BitConverter.GetBytes(h);
+            uint typeAndLength = 0;
+            typeAndLength |= type << 16;
+            typeAndLength |= length;
+            byte[] bytesHeader = BitConverter.GetBytes(typeAndLength);
             byte[] bytesMagic = BitConverter.GetBytes(magic);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(bytesHeader);

@@ -49,12 +49,12 @@ namespace stuncsharp
         /// <summary>Update each established connection for STUN protocol ending with peer punch.</summary>
         public void Update()
         {
-            foreach (PunchConnection co in playerTable.Values)
+            foreach (PunchConnection connection in playerTable.Values)
             {
-                if (co.puncher == null)
+                if (connection.puncher == null)
                     continue;
 
-                co.puncher.Service();
+                connection.puncher.Service();
             }
 
             if (clientState == null)
@@ -84,10 +84,10 @@ namespace stuncsharp
         {
             switch (evt.Code)
             {
-                case 255:  // Connection request between some players ( case 255)
+                case EventCode.Join:  // Connection request between some players ( case 255)
                     if (client.LocalPlayer.IsMasterClient)
                     {
-                        int remotePlayerID = (int)((Dictionary<byte, Object>)evt.Parameters)[(byte)254];
+                        int remotePlayerID = (int)evt.Parameters[ParameterCode.ActorNr];
                         if (client.LocalPlayer.ID != remotePlayerID)
                         {
                             if (relay)
@@ -125,7 +125,7 @@ namespace stuncsharp
                     else
                     {
                         // Here we are a client that received an information about a new player he has to punch in case 255
-                        int remotePlayerID = (int)((Dictionary<byte, Object>)evt.Parameters)[(byte)254];
+                        int remotePlayerID = (int)evt.Parameters[ParameterCode.ActorNr];
                         if (client.LocalPlayer.ID == remotePlayerID)    // Verification that the punch Connection is for us and not for another player which is a client.
                         {
                             // Create the corresponding punch connection using the Master as a player.
@@ -146,16 +146,16 @@ namespace stuncsharp
                 case STUN_INFO:
                     // Get data from the event sent.
                     Object content;
-                    if (!((Dictionary<byte, Object>)evt.Parameters).TryGetValue((byte)245, out content) || content == null)
+                    if (!evt.Parameters.TryGetValue(ParameterCode.CustomEventContent, out content) || content == null)
                         break;
-                    string jsonData = content.ToString();
-                    if (jsonData.Equals(STUN_DISABLED_INFO))
+                    string contentText = content.ToString();
+                    if (contentText.Equals(STUN_DISABLED_INFO))
                     {
                         Logger.logDebug("STUN DISABLED");
                         if (client.LocalPlayer.IsMasterClient)
                         {
                             Logger.logDebug(" ON MASTER FROM CLIENT");
-                            int remoteID = (int)((Dictionary<byte, Object>)evt.Parameters)[(byte)254];
+                            int remoteID = (int)evt.Parameters[ParameterCode.ActorNr];
 
                             // End the processing about the PunchConnection object linked with the remotePlayer
                             PunchConnection connection;
@@ -180,7 +180,7 @@ namespace stuncsharp
                     }
                     else
                     {
-                        string[] tokens = jsonData.Split('|');
+                        string[] tokens = contentText.Split('|');
                         if (tokens.Length != 2)
                             break;
                         IPEndPoint internalEndPoint = StunUtils.buildEndPoint(tokens[0]); // Remote player internal IP Adress and Port
@@ -190,7 +190,7 @@ namespace stuncsharp
 
                         if (client.LocalPlayer.IsMasterClient)
                         {
-                            int remoteID = (int)((Dictionary<byte, Object>)evt.Parameters)[(byte)254];
+                            int remoteID = (int)evt.Parameters[ParameterCode.ActorNr];
                             PunchConnection connection;
                             if (!playerTable.TryGetValue(remoteID, out connection))
                                 break;

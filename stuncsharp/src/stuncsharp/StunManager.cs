@@ -30,14 +30,13 @@ namespace stuncsharp
         {
             byte[] ts_id = new byte[12];
             new System.Random().NextBytes(ts_id);
-            return new StunMsgHeader(0x0001, 0, 0x2112a442, ts_id);
+            return new StunMsgHeader((uint)defines.StunMsgType.STUN_BINDING_REQUEST, 0, (uint)defines.StunGlobalDefines.STUN_MAGIC_COOKIE, ts_id);
         }
 
         /// <summary>Basic function to send request to a remote endpoint.</summary>
         private void send(byte[] data, IPEndPoint target)
         {
-            string localAdd = StunUtils.localAddress();
-            IPEndPoint local = new IPEndPoint(IPAddress.Parse(localAdd), 0);
+            IPEndPoint local = new IPEndPoint(IPAddress.Parse(StunUtils.localAddress()), 0);
             this.client = new UdpClient(local);
 
             try

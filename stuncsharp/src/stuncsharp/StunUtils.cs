@@ -46,9 +46,9 @@ namespace stuncsharp
         }
 
         /// <summary> Get the size in bytes of the SocketAddr attribute structure depending of the STUN+ infrastructure chosen.</summary>
-        public static Byte getStunAttrSockAddrSize(Byte x)
+        public static Byte getStunAttrSockAddrSize(Byte family)
         {
-            return (byte)(8 + (x == (byte)defines.StunAddrFamily.STUN_IPV4 ? 4 : 16));
+            return (byte)(8 + (family == (byte)defines.StunAddrFamily.STUN_IPV4 ? 4 : 16));
         }
 
         /// <summary> Extract the IPv4 and Port from the packet. Depending for the infrastructure, you should select MAPPED-ADRESS or XORED-MAPPED-ADRESS (which is obscure for avoiding problems of detection). We only support IPv4.</summary>
@@ -86,34 +86,33 @@ namespace stuncsharp
                 Array.Reverse(attlen);
             }
 
-            byte[] protocol = new byte[2];
-            byte[] ip = new byte[4];
-            getBytes(value, protocol, 2);
-            getBytes(value, ip, 4);
+            byte[] xorPortBytes = new byte[2];
+            byte[] xorAddressBytes = new byte[4];
+            getBytes(value, xorPortBytes, 2);
+            getBytes(value, xorAddressBytes, 4);
             if (BitConverter.IsLittleEndian)
             {
-                Array.Reverse(protocol);
-                Array.Reverse(ip);
+                Array.Reverse(xorPortBytes);
+                Array.Reverse(xorAddressBytes);
             }
 
-            UInt16 prt = (UInt16)BitConverter.ToInt16(protocol, 0);
-            UInt32 magiccookie = (UInt32)BitConverter.ToInt32(ip, 0);
+            UInt16 xorPort = (UInt16)BitConverter.ToInt16(xorPortBytes, 0);
+            UInt32 xorAddress = (UInt32)BitConverter.ToInt32(xorAddressBytes, 0);
 
             UInt16 magiccookiecomp = 0x2112;
-            UInt32 magiccookiecomp2 = 0x2112a442;
+            UInt32 magiccookiecomp2 = (UInt32)defines.StunGlobalDefines.STUN_MAGIC_COOKIE;
 
-            UInt32 finalport = ((UInt32)prt ^ magiccookiecomp);
-            UInt32 res = magiccookie ^ magiccookiecomp2;
+            UInt32 finalport = ((UInt32)xorPort ^ magiccookiecomp);
+            UInt32 address = xorAddress ^ magiccookiecomp2;
 
-            byte[] bArr = BitConverter.GetBytes(res);
-            Array.Reverse(bArr);
-            byte[] pArr = BitConverter.GetBytes(finalport);
-            Array.Reverse(pArr);
+            byte[] addressBytes = BitConverter.GetBytes(address);
+            Array.Reverse(addressBytes);
+            byte[] portBytes = BitConverter.GetBytes(finalport);
+            Array.Reverse(portBytes);
 
-            StunInfo info = new StunInfo(
-                    String.Format("{0}.{1}.{2}.{3}", bArr[0], bArr[1], bArr[2], bArr[3]),
+            return new StunInfo(
+                    String.Format("{0}.{1}.{2}.{3}", addressBytes[0], addressBytes[1], addressBytes[2], addressBytes[3]),
                     finalport);
-            return info;
         }
 
         /// <summary> Supportive function for array copying.</summary>
@@ -142,8 +141,7 @@ namespace stuncsharp
                 return null;
             if (port < IPEndPoint.MinPort || port > IPEndPoint.MaxPort)
                 return null;
-            IPEndPoint result = new IPEndPoint(ip, port);
-            return result;
+            return new IPEndPoint(ip, port);
         }
 
     }

@@ -152,7 +152,7 @@ namespace UnityEngine.Networking
 
         public void OperationResponseRegion(OperationResponse response)
         {
-            if (response.OperationCode == (byte) OperationCode.GetRegions)
+            if (response.OperationCode == OperationCode.GetRegions)
             {
                 if (AvailableRegions != null && AvailableRegionsServers != null)
                 {

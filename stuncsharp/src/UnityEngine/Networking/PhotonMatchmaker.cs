@@ -162,7 +162,7 @@ namespace UnityEngine.Networking.Match
 
             switch (response.OperationCode)
             {
-                case (byte)OperationCode.CreateGame:
+                case OperationCode.CreateGame:
                     {
                         Logger.logDebug("Operation {0}. Creating Game.", response.OperationCode);
 
@@ -176,7 +176,7 @@ namespace UnityEngine.Networking.Match
 
                         break;
                     }
-                case (byte)OperationCode.JoinGame:
+                case OperationCode.JoinGame:
                     {
                         Logger.logDebug("Operation {0}. Join Game.", response.OperationCode);
 
@@ -203,9 +203,9 @@ namespace UnityEngine.Networking.Match
                     if (client.CurrentRoom.MasterClientId == joinedId)
                     {
                         Logger.logDebug("Master client joined");
-                        Hashtable p = client.CurrentRoom.CustomProperties;
-                        p.Add(RoomKeys.ORIGINAL_MASTER, joinedId);
-                        client.CurrentRoom.SetCustomProperties(p);
+                        Hashtable roomProps = client.CurrentRoom.CustomProperties;
+                        roomProps.Add(RoomKeys.ORIGINAL_MASTER, joinedId);
+                        client.CurrentRoom.SetCustomProperties(roomProps);
                     }
                     break;
                 case MessageCode.CONN_PUNCH:
@@ -390,8 +390,8 @@ namespace UnityEngine.Networking.Match
 
                 if (!string.IsNullOrEmpty(matchNameFilter))
                 {
-                    bool result = room.Name.IndexOf(matchNameFilter, System.StringComparison.OrdinalIgnoreCase) >= 0;
-                    if (!result)
+                    bool nameMatches = room.Name.IndexOf(matchNameFilter, System.StringComparison.OrdinalIgnoreCase) >= 0;
+                    if (!nameMatches)
                     {
 						continue;
                     }
@@ -425,7 +425,7 @@ namespace UnityEngine.Networking.Match
                         continue;
 
                     val = (long)room.CustomProperties[key];
-                    ((MatchInfoSnapshot)snapshot).matchAttributes.Add(key, val);
+                    snapshot.matchAttributes.Add(key, val);
                 }
 
                 availableMatches.Add(snapshot);
@@ -546,15 +546,15 @@ namespace UnityEngine.Networking.Match
 
         private PhotonMatchInfo createMatchInfo(bool relay)
         {
-            PhotonMatchInfo r = new PhotonMatchInfo();
+            PhotonMatchInfo matchInfo = new PhotonMatchInfo();
 
-            r.setUsingRelay(relay);
-            r.setAccessToken(new UnityEngine.Networking.Types.NetworkAccessToken(client.AuthValues.Token));
-            r.setNodeId((UnityEngine.Networking.Types.NodeID)client.LocalPlayer.ID);
-            r.setNetworkId((UnityEngine.Networking.Types.NetworkID)client.CurrentRoom.GetHashCode());
-            r.setDomain((int)(long)client.CurrentRoom.CustomProperties[RoomKeys.DOMAIN_KEY]);
+            matchInfo.setUsingRelay(relay);
+            matchInfo.setAccessToken(new UnityEngine.Networking.Types.NetworkAccessToken(client.AuthValues.Token));
+            matchInfo.setNodeId((UnityEngine.Networking.Types.NodeID)client.LocalPlayer.ID);
+            matchInfo.setNetworkId((UnityEngine.Networking.Types.NetworkID)client.CurrentRoom.GetHashCode());
+            matchInfo.setDomain((int)(long)client.CurrentRoom.CustomProperties[RoomKeys.DOMAIN_KEY]);
 
-            return r;
+            return matchInfo;
         }
 
         private bool matchProperties(RoomInfo room, Dictionary<string, long> properties, Comparison comparison)
@@ -564,7 +564,7 @@ namespace UnityEngine.Networking.Match
                 string key = match.Key;
                 long value = match.Value;
 
-                if (!((Hashtable)room.CustomProperties).ContainsKey(key))
+                if (!room.CustomProperties.ContainsKey(key))
                     return false;
 
                 switch (comparison)
@@ -616,9 +616,7 @@ namespace UnityEngine.Networking.Match
 			if (localSocket != null && remoteEndPoint != null)
             {
 				Logger.logInfo("UDP: {0}\nEndPoint: {1}\nID: {2}", localSocket.Client.LocalEndPoint, remoteEndPoint, remotePlayerID);
-                IPEndPoint endpoint = (IPEndPoint)localSocket.Client.LocalEndPoint;
-
-                int port = endpoint.Port;
+                int port = ((IPEndPoint)localSocket.Client.LocalEndPoint).Port;
                 localSocket.Close();
                 handlerPunch(port, remoteEndPoint, remotePlayerID);
             }

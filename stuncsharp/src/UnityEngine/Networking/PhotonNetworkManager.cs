@@ -115,8 +115,7 @@ namespace UnityEngine.Networking
       client = new NetworkClient();
       client.Configure(hostTopology);
       client.Connect(this.networkAddress, this.networkPort);
-      FieldInfo field = client.GetType().GetField("m_ClientId", BindingFlags.NonPublic | BindingFlags.Instance);
-      field.SetValue(client, hostId);
+      client.GetType().GetField("m_ClientId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, hostId);
       base.UseExternalClient(client);
     }
   }

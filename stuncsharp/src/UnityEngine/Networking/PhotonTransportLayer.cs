@@ -16,7 +16,7 @@ namespace UnityEngine.Networking
     private const byte LEAVE_MESSAGE = 254;
 
     private PhotonClient client;
-    private readonly int[] validEvents = { 155, 153, 154, 254 };
+    private readonly int[] validEvents = { DATA_MESSAGE, CONNECT_MESSAGE, DISCONNECT_MESSAGE, LEAVE_MESSAGE };
 
     private Dictionary<int, PhotonSocket> hosts = new Dictionary<int, PhotonSocket>();
     private Dictionary<int, PhotonConnection> connections = new Dictionary<int, PhotonConnection>();
@@ -166,8 +166,7 @@ namespace UnityEngine.Networking
       waitingForServerAck = true;
       Logger.logDebug("Server ID: {0}", serverPlayerId);
       raiseEventOptions.TargetActors = new int[]{serverPlayerId};
-      object content= new byte[]{};
-      client.OpRaiseEvent(CONNECT_MESSAGE, content, true, raiseEventOptions);
+      client.OpRaiseEvent(CONNECT_MESSAGE, new byte[]{}, true, raiseEventOptions);
 
       PhotonConnection newConn = new PhotonConnection();
 
@@ -232,11 +231,11 @@ namespace UnityEngine.Networking
         return;
       }
 
-      int playerId = (int)eventData.Parameters[(byte)254];
+      int playerId = (int)eventData.Parameters[ParameterCode.ActorNr];
       byte[] content = new byte[0];
-      if (eventData.Parameters.ContainsKey((byte)245))
+      if (eventData.Parameters.ContainsKey(ParameterCode.CustomEventContent))
       {
-        content = eventData.Parameters[(byte)245] as byte[] ?? new byte[0];
+        content = eventData.Parameters[ParameterCode.CustomEventContent] as byte[] ?? new byte[0];
       }
 
       MessageInfo newMessage = new MessageInfo();
@@ -248,10 +247,10 @@ namespace UnityEngine.Networking
           {
             return;
           }
-          byte[] temp = new byte[content.Length-1];
+          byte[] payload = new byte[content.Length-1];
           newMessage.channel = content[0];
-          Array.Copy(content, 1, temp, 0, content.Length-1);
-          newMessage.data = temp;
+          Array.Copy(content, 1, payload, 0, content.Length-1);
+          newMessage.data = payload;
 
           if (connections.ContainsKey(playerId)) {
             newMessage.conn = connections[playerId];
@@ -381,8 +380,7 @@ namespace UnityEngine.Networking
       Logger.logDebug("Disconnecting");
       RaiseEventOptions raiseEventOptions = new RaiseEventOptions();
       raiseEventOptions.TargetActors = new int[] { connectionId };
-      object content= new byte[]{};
-      client.OpRaiseEvent(DISCONNECT_MESSAGE, content, true, raiseEventOptions);
+      client.OpRaiseEvent(DISCONNECT_MESSAGE, new byte[]{}, true, raiseEventOptions);
       connections.Remove(connectionId);
 
       error = 0;

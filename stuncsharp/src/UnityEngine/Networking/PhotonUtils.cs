@@ -36,7 +36,7 @@ namespace UnityEngine.Networking
         public static bool validPort(string port)
         {
             int value;
-            return int.TryParse(port, out value) && value > 0 && value <= 65535;
+            return int.TryParse(port, out value) && value > 0 && value <= IPEndPoint.MaxPort;
         }
     }
 }
