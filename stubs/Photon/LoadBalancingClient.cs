@@ -165,8 +165,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                     RoomInfoList.Clear();
                     if (masterRedirect != null)
                     {
-                        string address = masterRedirect;
-                        ConnectTo(ServerConnection.MasterServer, ClientState.ConnectingToMasterserver, address, DefaultMasterPort);
+                        ConnectTo(ServerConnection.MasterServer, ClientState.ConnectingToMasterserver, masterRedirect, DefaultMasterPort);
                     }
                     else
                     {
@@ -188,7 +187,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
         private void OnOperationResponse(OperationResponse response)
         {
-            bool ok = response.ReturnCode == 0;
+            bool ok = response.ReturnCode == WireMessage.Ok;
             Dictionary<byte, object> p = response.Parameters;
             switch (response.OperationCode)
             {

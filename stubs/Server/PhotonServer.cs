@@ -117,8 +117,7 @@ namespace StubServer
                     WireMessage m = WireMessage.FromBytes(frame);
                     if (m.Kind == WireMessage.Ping)
                     {
-                        WireMessage pong = new WireMessage(WireMessage.Pong, 0) { Stamp = m.Stamp };
-                        Send(peer, pong);
+                        Send(peer, new WireMessage(WireMessage.Pong, 0) { Stamp = m.Stamp });
                     }
                     else if (m.Kind == WireMessage.Request)
                     {
@@ -245,8 +244,7 @@ namespace StubServer
                     r.Parameters[WireMessage.PAddress] = regions[i].Value;
                 return;
             }
-            Guid id = Guid.NewGuid();
-            r.Parameters[WireMessage.PToken] = Convert.ToBase64String(id.ToByteArray());
+            r.Parameters[WireMessage.PToken] = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
         }
 
         private static string LobbyKey(Dictionary<byte, object> p)
@@ -268,7 +266,7 @@ namespace StubServer
                 Fail(r, WireMessage.ErrInvalidOperation, "Already in a room.");
             else if (rooms.ContainsKey(name))
                 Fail(r, WireMessage.ErrGameIdAlreadyExists, "A game with the specified id already exist.");
-            if (r.ReturnCode != 0)
+            if (r.ReturnCode != WireMessage.Ok)
             {
                 Send(peer, r);
                 return;
