@@ -1,4 +1,4 @@
-// One side of an online match: its controller id (1 host, 10 client) and user.
+// One side of an online match: its controller id (1 host, 10 client).
 public class NetworkingPlayer
 {
     public int id;

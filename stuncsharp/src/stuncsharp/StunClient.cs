@@ -100,7 +100,7 @@ namespace stuncsharp
                             }
                             else
                             {
-                                Player remotePlayer = client.CurrentRoom.GetPlayer(remotePlayerID); // Get the player with the player ID = (int)((Dictionary<byte, Object>)evt.Parameters)[(byte)254]
+                                Player remotePlayer = client.CurrentRoom.GetPlayer(remotePlayerID); // Get the player with the player ID = (int)evt.Parameters[ParameterCode.ActorNr]
                                 Logger.logDebug("other player saved");
 
                                 //Create a new punch connection with parameters from the other player (internal and external IP adress, playerID )
